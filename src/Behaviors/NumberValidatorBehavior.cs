@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using dorsario._1.LocaleFiles;
+
+namespace dorsario._1.Behaviors
+{
+    /// <summary>
+    /// Accepts only text that parses as a long, and removes the last typed character when it does
+    /// not parse.
+    /// </summary>
+    public class NumberValidatorBehavior : Behavior<Entry>
+    {
+        private static readonly BindablePropertyKey IsValidPropertyKey =
+            BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(NumberValidatorBehavior), false);
+
+        /// <summary>
+        /// Shares the name "Type" and the owner type MaxLengthValidator with the property in
+        /// MaxLengthValidator.
+        /// </summary>
+        public static readonly BindableProperty MaxLengthProperty =
+           BindableProperty.Create("Type", typeof(string), typeof(MaxLengthValidator), "Default");
+
+        public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
+
+        public bool IsValid
+        {
+            get { return (bool)GetValue(IsValidProperty); }
+            private set { SetValue(IsValidPropertyKey, value); }
+        }
+
+        public string Type
+        {
+            get { return (string)GetValue(MaxLengthProperty); }
+            set { SetValue(MaxLengthProperty, value); }
+        }
+
+        public int MaxLength
+        {
+            get
+            {
+                int fieldMaxLength = 20;
+                if (((string)GetValue(MaxLengthProperty)).Equals("Mobile"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Mobile);
+                }
+                else if (((string)GetValue(MaxLengthProperty)).Equals("Pin"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Pin);
+                }
+                else if (((string)GetValue(MaxLengthProperty)).Equals("TxnId"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_TxnId);
+                }
+                else if (((string)GetValue(MaxLengthProperty)).Equals("Amt"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Amt);
+                }
+                else if (((string)GetValue(MaxLengthProperty)).Equals("Otp"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Otp);
+                }
+                else if (((string)GetValue(MaxLengthProperty)).Equals("Default"))
+                {
+                    fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Default);
+                }
+                return fieldMaxLength;
+            }
+            set { SetValue(MaxLengthProperty, "Default"); }
+        }
+        protected override void OnAttachedTo(Entry bindable)
+        {
+            bindable.TextChanged += bindable_TextChanged;
+        }
+
+        void bindable_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            IsValid = true;
+            long res;
+            // long.TryParse accepts a leading sign and surrounding whitespace, so "-5" or " 12"
+            // count as valid. An empty string is invalid.
+            IsValid = long.TryParse(e.NewTextValue, out res);
+
+            if (e.NewTextValue.Length > 0)
+            {
+                // This branch runs only within the length limit; text over MaxLength is left as it
+                // is, so this behavior does not cap length by itself. For "12a", the last
+                // character is dropped and "12" is written back.
+                if (!(e.NewTextValue.Length > MaxLength))
+                {
+                    ((Entry)sender).Text = IsValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1).Trim();
+                }
+            }
+        }
+        protected override void OnDetachingFrom(Entry bindable)
+        {
+            bindable.TextChanged -= bindable_TextChanged;
+        }
+
+    }
+}

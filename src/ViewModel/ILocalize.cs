@@ -1,0 +1,13 @@
+using System.Globalization;
+
+namespace dorsario._1.ViewModel
+{
+    /// <summary>
+    /// Platform hook for reading and applying the device language.
+    /// </summary>
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+		void SetLocale(CultureInfo ci);
+    }
+}
