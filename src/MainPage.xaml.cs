@@ -1,6 +1,5 @@
 using System;
 using Android.OS;
-using dorsario._1.DependencyService;
 using dorsario._1.LocaleFiles;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;

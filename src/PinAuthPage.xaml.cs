@@ -31,8 +31,9 @@ namespace dorsario._1
         /// The button is disabled while the request runs and enabled again on each path that shows
         /// a popup or a reply.
         /// </summary>
-        async void OnButtonClicked(Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 string pinNumber = pin.Text;

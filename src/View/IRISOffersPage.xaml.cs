@@ -101,8 +101,9 @@ namespace dorsario._1.View
         /* 
          * Purpose: Onbutton pressed call this method to initiate txn
          */
-        private async void OnButtonClicked(Button sender, EventArgs args)
+        private async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 IDevice device = DependencyService.Get<IDevice>();

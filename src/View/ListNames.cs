@@ -279,7 +279,7 @@ namespace dorsario._1.View
                                         _credentialsService.DeleteCredentials();
                                         _credentialsService.DeleteToken();
 
-                                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new dorsario._1.View.MainPage());
+                                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new dorsario._1.MainPage());
                                     }
 
                                 }

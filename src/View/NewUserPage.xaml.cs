@@ -28,8 +28,9 @@ namespace dorsario._1.View
         /// flight and re-enabled on every exit path except a successful registration, where the
         /// page is replaced.
         /// </summary>
-        async void OnButtonClicked(Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
 

@@ -111,8 +111,9 @@ namespace dorsario._1.View
         /// </summary>
         /// <param name="sender"></param> This is the button component.
         /// <param name="args"></param>
-        private async void OnButtonClicked(Button sender, EventArgs args)
+        private async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 // Getting the IMEI for this application.

@@ -149,8 +149,9 @@ namespace dorsario._1.View
 			indicator.BindingContext = this;
 		}
 
-		async void OnButtonClicked(Button sender, EventArgs args)
+		async void OnButtonClicked(object button, EventArgs args)
 		{
+			Button sender = (Button)button;
 			try
 			{
 				var device = Xamarin.Forms.DependencyService.Get<IDevice>();

@@ -56,8 +56,9 @@ namespace dorsario._1.View.Hamburger
             // binds to propertyConfig.
             indicator.BindingContext = this;
         }
-        async void OnButtonClicked(Xamarin.Forms.Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 IDevice device = DependencyService.Get<IDevice>();

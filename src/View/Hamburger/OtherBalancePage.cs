@@ -68,8 +68,9 @@ namespace dorsario._1.View.Hamburger
             indicator.BindingContext = this;
         }
 
-        async void OnButtonClicked(Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
 
 
             try

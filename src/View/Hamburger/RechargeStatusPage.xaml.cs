@@ -3,7 +3,6 @@ using dorsario._1.Behaviors;
 using dorsario._1.LocaleFiles;
 using dorsario._1.Slideover;
 using dorsario._1.ViewModel;
-using dorsario._1.ViewModel.ExternalApi;
 using SlideOverKit;
 using System;
 using System.Linq;

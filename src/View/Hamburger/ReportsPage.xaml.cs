@@ -65,8 +65,9 @@ namespace dorsario._1.View.Hamburger
         public Action ShowMenuAction { get; set; }
         public SlideOverKit.SlideMenuView SlideMenu { get; set; }
 
-        async void OnStockBalanceClicked(Button sender, EventArgs args)
+        async void OnStockBalanceClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             IDevice device = DependencyService.Get<IDevice>();
             string imei = device.GetIdentifier();
             string rechargePin = storeService.Password;
@@ -85,8 +86,9 @@ namespace dorsario._1.View.Hamburger
             sender.IsEnabled = true;
         }
 
-        async void OnLastTxnClicked(Button sender, EventArgs args)
+        async void OnLastTxnClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             IDevice device = DependencyService.Get<IDevice>();
             string imei = device.GetIdentifier();
             string rechargePin = storeService.Password;
@@ -100,8 +102,9 @@ namespace dorsario._1.View.Hamburger
             sender.IsEnabled = true;
         }
 
-        async void OnLast5TxnClicked(Button sender, EventArgs args)
+        async void OnLast5TxnClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             IDevice device = DependencyService.Get<IDevice>();
             string imei = device.GetIdentifier();
             string rechargePin = storeService.Password;

@@ -1,14 +1,11 @@
 using System;
 using Newtonsoft.Json;
-using dorsario._1.CustomRenderer;
 using dorsario._1.LocaleFiles;
 using dorsario._1.Slideover;
 using dorsario._1.ViewModel;
-using dorsario._1.Model.Registration;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using dorsario._1.Behaviors;
-using dorsario._1.Model.Other;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -16,7 +13,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 
 using SlideOverKit;
-using dorsario._1.ViewModel.SettingsViewModel;
 
 namespace dorsario._1.View.Hamburger
 {
@@ -90,8 +86,9 @@ namespace dorsario._1.View.Hamburger
         /// This validates the inputs, optionally asks for confirmation, then posts a TYPE=RET
         /// request and shows the gateway's message.
         /// </summary>
-        async void OnButtonClicked(Xamarin.Forms.Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 IDevice device = DependencyService.Get<IDevice>();

@@ -62,8 +62,9 @@ namespace dorsario._1.View.Hamburger
             // binding follows the page's own IsBusy flag.
             indicator.BindingContext = this;
         }
-        async void OnButtonClicked(Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 var device = DependencyService.Get<IDevice>();

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 
 using Xamarin.Forms;
-using static Android.Provider.Settings;
 using dorsario._1.ViewModel;
 using Plugin.Connectivity;
 using Plugin.Permissions.Abstractions;
@@ -76,8 +75,9 @@ namespace dorsario._1.View.Hamburger
             indicator.BindingContext = this;
         }
 
-        async void OnButtonClicked(Button sender, EventArgs args)
+        async void OnButtonClicked(object button, EventArgs args)
         {
+            Button sender = (Button)button;
             try
             {
                 IDevice device = DependencyService.Get<IDevice>();
