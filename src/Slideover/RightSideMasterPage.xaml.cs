@@ -78,10 +78,10 @@ namespace dorsario._1.Slideover
                         Application.Current.MainPage = new NavigationPage(new RechargeReversePage(msisdn, catcode, true));
                         break;
                     case "VASRechargePage":
-                        await OnVASRechargeClicked(msisdn, new VASRechargePage(), catcode, true, false);
+                        await commonUtils.OnVASRechargeClicked(msisdn, Application.Current.MainPage, catcode, true, false);
                         break;
                     case "DTHRechargePage":
-                        await OnVASRechargeClicked(msisdn, new DTHRechargePage(), catcode, true, true);
+                        await commonUtils.OnVASRechargeClicked(msisdn, Application.Current.MainPage, catcode, true, true);
                         break;
                     case "RechargeStatusPage":
                         Application.Current.MainPage = new NavigationPage(new RechargeStatusPage(msisdn, catcode, true));

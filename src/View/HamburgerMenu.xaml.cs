@@ -82,13 +82,13 @@ namespace dorsario._1.View
                         Detail = new NavigationPage(new RechargeReversePage(msisdn, catcode,false));
                         break;
                     case "VASRechargePage":
-                        // The VAS and DTH entries do not set Detail here; the helper receives this
-                        // page and the last flag tells the TV recharge flow apart from the
-                        // value-added one.
-                        await commonUtils.OnVASRechargeClicked(msisdn, this, catcode,false,false);
+                        // The VAS and DTH entries do not set Detail here; the helper pushes onto the
+                        // Detail on screen and the last flag tells the TV recharge flow apart from
+                        // the value-added one.
+                        await commonUtils.OnVASRechargeClicked(msisdn, Detail, catcode,false,false);
                         break;
                     case "DTHRechargePage":
-                       await commonUtils.OnVASRechargeClicked(msisdn, this, catcode, false, true);
+                       await commonUtils.OnVASRechargeClicked(msisdn, Detail, catcode, false, true);
                         break;
                     case "RechargeStatusPage":
                         Detail = new NavigationPage(new RechargeStatusPage(msisdn, catcode, false));

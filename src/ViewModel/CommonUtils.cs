@@ -45,10 +45,11 @@ namespace dorsario._1.ViewModel
                 {
                     try
                     {
-                        // Expects '&'-separated fields, with the product list in the third field
-                        // as key=value. Fewer than three fields, or no '=', throws
-                        // IndexOutOfRangeException, which the catch below turns into the error
-                        // alert.
+                        // Drops the two-character terminator, then expects '&'-separated fields,
+                        // with the product list in the third field as key=value. Fewer than three
+                        // fields, or no '=', throws IndexOutOfRangeException, which the catch
+                        // below turns into the error alert.
+                        result = result.Substring(0, result.Length - 2);
                         string[] splitter = result.Split('&');
                         string message = splitter[2];
                         string[] msgText = message.Split('=');
@@ -56,9 +57,9 @@ namespace dorsario._1.ViewModel
                         // containing '=' is cut short.
                         message = msgText[1];
                         await page.DisplayAlert(propertyConfig.popupAlert, message, propertyConfig.popupOk);
-                        // Products are comma-separated, and each product's fields are
+                        // Products are '|'-separated, and each product's fields are
                         // '#'-separated.
-                        string[] products = message.Split(',');
+                        string[] products = message.Split('|');
                         for (int i = 0; i < products.Length; i++)
                         {
                             string[] selectors = products[i].Split('#');
@@ -104,9 +105,9 @@ namespace dorsario._1.ViewModel
                         }
                         await page.DisplayAlert(propertyConfig.popupAlert, msisdnNumber + catcode + islocatedSideMenu.ToString(), propertyConfig.popupOk);
                         if (isDTH)
-                            await Navigation.PushAsync(new View.DTHRechargePage(msisdnNumber, productDict, catcode, islocatedSideMenu) { BackgroundColor = Color.White });
+                            await page.Navigation.PushAsync(new View.DTHRechargePage(msisdnNumber, productDict, catcode, islocatedSideMenu) { BackgroundColor = Color.White });
                         else
-                            await Navigation.PushAsync(new View.VASRechargePage(msisdnNumber, subProductDict, catcode, productOrigDict, islocatedSideMenu) { BackgroundColor = Color.White });
+                            await page.Navigation.PushAsync(new View.VASRechargePage(msisdnNumber, subProductDict, catcode, productOrigDict, islocatedSideMenu) { BackgroundColor = Color.White });
                     }
                     catch (Exception)
                     {
@@ -128,6 +129,10 @@ namespace dorsario._1.ViewModel
         {
             Dictionary<string, View.Hamburger.MasterPageItem> menuItems = new Dictionary<string, View.Hamburger.MasterPageItem>();
             menuItems.Add("RechargePage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_Recharge, IconSource = propertyConfig.RechargeImage, Pagename = "RechargePage" });
+            menuItems.Add("BillPayPage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_BillPay, IconSource = propertyConfig.BillPayImage, Pagename = "BillPayPage" });
+            menuItems.Add("GiftRechargePage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_GiftRecharge, IconSource = propertyConfig.GiftRechargeImage, Pagename = "GiftRechargePage" });
+            menuItems.Add("ElectronicVoucherPage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_Voucher, IconSource = propertyConfig.VoucherImage, Pagename = "ElectronicVoucherPage" });
+            menuItems.Add("RechargeReversePage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_RechargeReverse, IconSource = propertyConfig.RechargeReverseImage, Pagename = "RechargeReversePage" });
             menuItems.Add("VASRechargePage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_VasRecharge, IconSource = propertyConfig.VasRechargeImage, Pagename = "VASRechargePage" });
             menuItems.Add("DTHRechargePage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_DTHRecharge, IconSource = propertyConfig.DTHRechargeImage, Pagename = "DTHRechargePage" });
             menuItems.Add("DashBoardPage", new View.Hamburger.MasterPageItem() { Title = propertyConfig.Label_Home, IconSource = propertyConfig.HomeImage, Pagename = "DashBoardPage" });

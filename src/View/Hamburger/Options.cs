@@ -81,10 +81,6 @@ namespace dorsario._1.View.Hamburger
             await Navigation.PushAsync(new ChangePinPage(userMsisdn, catcode));
         }
 
-        /// <summary>
-        /// No control in the XAML is wired to this handler, so the language page opens only if
-        /// something else hooks it up.
-        /// </summary>
         private async void OnChangeLangClicked(object sender, EventArgs args)
         {
             await Navigation.PushAsync(new ChangeLangPage(userMsisdn, catcode));
