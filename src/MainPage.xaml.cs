@@ -167,9 +167,8 @@ namespace dorsario._1
 
                     var data = JsonConvert.DeserializeObject<VersionItems>(dataResult);
                     // AppVersion is read as a plain double, so "1.2" is compared as the number 1.2
-                    // against dataObject. Double.Parse follows the current culture, which the
-                    // language switch can change.
-                    double appVersion = Double.Parse(propertyConfig.AppVersion);
+                    // against dataObject, whatever the device's culture.
+                    double appVersion = Double.Parse(propertyConfig.AppVersion, CultureInfo.InvariantCulture);
                     if (data.statusCode == 200)
                     {
                         // An upgrade is offered only when the server's version number is strictly
