@@ -113,17 +113,15 @@ namespace dorsario._1
             string currentLocale = AppResources.Culture.Name;
             if (currentLocale.Split('-')[0].Equals("es"))
             {
-                // InitializeComponent is run again after the culture change so the page is
-                // rebuilt; enLocale then points at the new button and gets its label set again.
+                // The page is built anew after the culture change (a second InitializeComponent
+                // would register its names twice); its constructor labels the button again.
                 AppResources.Culture = new CultureInfo("en-US");
-                InitializeComponent();
-                enLocale.Text = "Español";
+                Application.Current.MainPage = new NavigationPage(new MainPage(false));
             }
             else
             {
                 AppResources.Culture = new CultureInfo("es");
-                InitializeComponent();
-                enLocale.Text = "Inglés";
+                Application.Current.MainPage = new NavigationPage(new MainPage(false));
             }
         }
 
