@@ -104,10 +104,9 @@ namespace Tests
             Assert.Contains("Stock Balance", Phone.Screen());
         }
 
-        [Fact]
-        public void ChangePinSetsTheNewPinAndReturnsToLogin()
+        /// <summary>Options, Change PIN, the three PINs, Change, Yes.</summary>
+        void ChangePinFrom1234To5678()
         {
-            LogIn(Retailer, "1234");
             OpenFromMenu("OPTIONS");
             Phone.Tap("Change PIN");
             Phone.Type("Old PIN", "1234");
@@ -115,6 +114,13 @@ namespace Tests
             Phone.Type("Confirm New PIN", "5678");
             Phone.Tap("Change");
             Phone.Answer(true);
+        }
+
+        [Fact]
+        public void ChangePinSetsTheNewPinAndReturnsToLogin()
+        {
+            LogIn(Retailer, "1234");
+            ChangePinFrom1234To5678();
             Assert.Contains("Message: PIN changed. Please log in again with the new PIN", Phone.Alerts);
             Assert.IsType<MainPage>(Phone.CurrentPage);
             Assert.Equal("5678", User(Retailer).Pin);
@@ -168,13 +174,7 @@ namespace Tests
             string deviceId = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "dorsario._1", "device-id");
             File.WriteAllText(deviceId, Guid.NewGuid().ToString("N").Substring(0, 16));
-            OpenFromMenu("OPTIONS");
-            Phone.Tap("Change PIN");
-            Phone.Type("Old PIN", "1234");
-            Phone.Type("New PIN", "5678");
-            Phone.Type("Confirm New PIN", "5678");
-            Phone.Tap("Change");
-            Phone.Answer(true);
+            ChangePinFrom1234To5678();
             Assert.Contains("Message: This device is not the one you logged in with. Please log in again", Phone.Alerts);
             Assert.IsType<MainPage>(Phone.CurrentPage);
             Assert.Equal((null, null), Stored());
