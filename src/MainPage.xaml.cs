@@ -113,16 +113,15 @@ namespace dorsario._1
             string currentLocale = AppResources.Culture.Name;
             if (currentLocale.Split('-')[0].Equals("es"))
             {
-                // The page is built anew after the culture change (a second InitializeComponent
-                // would register its names twice); its constructor labels the button again.
                 AppResources.Culture = new CultureInfo("en-US");
-                Application.Current.MainPage = new NavigationPage(new MainPage(false));
             }
             else
             {
                 AppResources.Culture = new CultureInfo("es");
-                Application.Current.MainPage = new NavigationPage(new MainPage(false));
             }
+            // The page is built anew after the culture change (a second InitializeComponent
+            // would register its names twice); its constructor labels the button again.
+            Application.Current.MainPage = new NavigationPage(new MainPage(false));
         }
 
          protected override void OnAppearing()
