@@ -67,7 +67,7 @@ namespace Tests
             Assert.IsType<NewUserPage>(Phone.CurrentPage);
             Assert.False(User(NewRetailer).Registered);
 
-            Phone.Type("OTP", Server.LastOtp[NewRetailer]);
+            Phone.Type("OTP", User(NewRetailer).PendingOtp);
             Phone.Tap("Submit");
             Assert.IsType<DashBoardPage>(Phone.CurrentPage);
             Assert.Contains("Welcome 911000003", Phone.Screen());
@@ -193,7 +193,7 @@ namespace Tests
 
             Phone.Type("Enter your PIN", "2468");
             Phone.Tap("Verify");
-            string otp = Server.LastOtp[NewRetailer];
+            string otp = User(NewRetailer).PendingOtp;
             Phone.Tap("Submit");
             Assert.Equal("Alert: Please enter the OTP.", Phone.Alerts.Last());
             Assert.IsType<NewUserPage>(Phone.CurrentPage);

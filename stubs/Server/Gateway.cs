@@ -96,7 +96,6 @@ public sealed class GatewayState
     readonly object gate = new();
     readonly Dictionary<string, User> users = new();
     readonly List<Transaction> transactions = new();
-    readonly Dictionary<string, string> lastOtp = new();
     readonly Dictionary<string, Offer> offers = new();
     int txnCounter, offerCounter;
     readonly Action<string> log;
@@ -124,7 +123,6 @@ public sealed class GatewayState
 
     public IReadOnlyDictionary<string, User> Users => users;
     public IReadOnlyList<Transaction> Transactions { get { lock (gate) return transactions.ToList(); } }
-    public IReadOnlyDictionary<string, string> LastOtp { get { lock (gate) return new Dictionary<string, string>(lastOtp); } }
     public IReadOnlyDictionary<string, Offer> Offers { get { lock (gate) return new Dictionary<string, Offer>(offers); } }
 
     sealed class Reject(string code, string message) : Exception(message) { public string Code { get; } = code; }
@@ -174,8 +172,8 @@ public sealed class GatewayState
                     "TRF" or "WD" or "RET" => Move(type, u, p),
                     "C2SBAL" => Reply(type, "200", $"Your balance is {u.Balance}"),
                     "C2SLASTTRF" => Reply(type, "200", Mine(u).LastOrDefault() is { } t ? $"Last transaction {Describe(t)}" : "No transactions yet"),
-                    "C2SLASXTRF" => Reply(type, "200", Mine(u).Count == 0 ? "No transactions yet"
-                        : string.Join(", ", Mine(u).TakeLast(5).Reverse().Select(Describe))),
+                    "C2SLASXTRF" => Reply(type, "200", Mine(u) is { Count: > 0 } mine
+                        ? string.Join(", ", mine.TakeLast(5).Reverse().Select(Describe)) : "No transactions yet"),
                     "OTHERBALAN" => OtherBalance(u, p),
                     "PRGWC2S2" => $"TYPE=PRGWC2S2&STATUS=200&LIST=PRODUCTS:{List(Products)}#SERVICES:{List(Services)}#GATEWAYS:{List(Gateways)}",
                     "COMMCALC" => Commission(p),
@@ -210,7 +208,7 @@ public sealed class GatewayState
         u.Imei = p["IMEI"];
         if (!u.Registered)
         {
-            u.PendingOtp = lastOtp[u.Msisdn] = RandomNumberGenerator.GetInt32(1000, 10000).ToString(CultureInfo.InvariantCulture);
+            u.PendingOtp = RandomNumberGenerator.GetInt32(1000, 10000).ToString(CultureInfo.InvariantCulture);
             log($"SMS to {u.Msisdn}: Your one-time password is {u.PendingOtp}");
         }
         return $"TYPE=USRAUTH&STATUS=200&OTP={(u.Registered ? "N" : "Y")}&CATCODE={u.Category}&TOKEN={u.Token}";
@@ -350,8 +348,7 @@ public sealed class GatewayState
 
     string Move(string type, User u, Params p)
     {
-        var otherMsisdn = Number(p, "MSISDN2");
-        var other = users.GetValueOrDefault(otherMsisdn) ?? throw new Reject(BadNumber, $"{otherMsisdn} is not a registered channel user");
+        var other = ChannelUser(p);
         var amount = Amount(p);
         if (type == "RET" ? u.Parent != other.Msisdn : other.Parent != u.Msisdn)
             throw new Reject(NotInHierarchy, type == "RET" ? $"{other.Msisdn} is not your parent" : $"{other.Msisdn} is not in your hierarchy");
@@ -362,6 +359,12 @@ public sealed class GatewayState
         var t = Record(type, u, other.Msisdn, amount);
         var what = type switch { "TRF" => $"Transfer of {amount} to", "WD" => $"Withdrawal of {amount} from", _ => $"Return of {amount} to" };
         return Reply(type, "200", $"{what} {other.Msisdn} successful. Txn ID {t.Id}. Balance {u.Balance}");
+    }
+
+    User ChannelUser(Params p)
+    {
+        var msisdn = Number(p, "MSISDN2");
+        return users.GetValueOrDefault(msisdn) ?? throw new Reject(BadNumber, $"{msisdn} is not a registered channel user");
     }
 
     List<Transaction> Mine(User u) =>
@@ -382,12 +385,11 @@ public sealed class GatewayState
 
     string OtherBalance(User u, Params p)
     {
-        var msisdn = Number(p, "MSISDN2");
-        var other = users.GetValueOrDefault(msisdn) ?? throw new Reject(BadNumber, $"{msisdn} is not a registered channel user");
+        var other = ChannelUser(p);
         var up = other;
         while (up != null && up != u) up = users.GetValueOrDefault(up.Parent);
-        if (up == null) throw new Reject(NotInHierarchy, $"{msisdn} is not in your hierarchy");
-        return Reply("OTHERBALAN", "200", $"Balance of {msisdn} is {other.Balance}");
+        if (up == null) throw new Reject(NotInHierarchy, $"{other.Msisdn} is not in your hierarchy");
+        return Reply("OTHERBALAN", "200", $"Balance of {other.Msisdn} is {other.Balance}");
     }
 
     static string Commission(Params p)

@@ -21,8 +21,6 @@ public sealed class GatewayServer : IAsyncDisposable
     public IReadOnlyDictionary<string, User> Users => State.Users;
     /// <summary>A snapshot of the recorded transactions, oldest first.</summary>
     public IReadOnlyList<Transaction> Transactions => State.Transactions;
-    /// <summary>A snapshot of the last OTP sent per msisdn.</summary>
-    public IReadOnlyDictionary<string, string> LastOtp => State.LastOtp;
     /// <summary>What /version answers; can be changed while running.</summary>
     public double LatestVersion { get; set; }
     public int Port { get; }
