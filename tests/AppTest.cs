@@ -43,6 +43,26 @@ namespace Tests
 
         protected User User(string msisdn) => Server.Users[msisdn];
 
+        /// <summary>What the app's request helper shows when the server cannot be reached.</summary>
+        protected const string Unreachable = "Error:: Server Is Busy .Please Try Again Later.";
+
+        /// <summary>Stops the replacement server: from then on the app finds it unreachable.</summary>
+        protected void StopServer() => Server.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>
+        /// With the server stopped: the confirmed tap ends in the unreachable alert, and the button
+        /// takes a second tap (its question answered no).
+        /// </summary>
+        protected void TapAgainAfterNoReply(string button)
+        {
+            Phone.Tap(button);
+            Phone.Answer(true);
+            Assert.Equal(Unreachable, Phone.Alerts[^1]);
+            Phone.Tap(button);
+            Assert.NotNull(Phone.PendingAlert);
+            Phone.Answer(false);
+        }
+
         /// <summary>Number, ENTER, PIN, Verify: a registered user lands on the menu's dashboard.</summary>
         protected void LogIn(string msisdn, string pin)
         {

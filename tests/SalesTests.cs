@@ -252,6 +252,32 @@ namespace Tests
         }
 
         [Fact]
+        public void UnreachableServerLeavesEachSaleToTryAgain()
+        {
+            LogIn(Retailer, "1234");
+            OpenFromMenu("VAS RECHARGE");
+            OpenFromMenu("DTH RECHARGE");
+            StopServer();
+
+            Phone.Type("Subscriber Number", Subscriber);
+            Phone.Choose("Select Provider", "Family TV (250)");
+            TapAgainAfterNoReply("Recharge");
+
+            Phone.Back();
+            Phone.Type("Mobile Number", Subscriber);
+            Phone.Choose("Select Service", "Data");
+            Phone.Choose("Select Pack", "Weekly 1GB (50)");
+            TapAgainAfterNoReply("Recharge");
+            Assert.IsType<VASRechargePage>(Phone.CurrentPage);
+
+            OpenFromMenu("RECHARGE");
+            Phone.Type("Mobile Number", Subscriber);
+            Phone.Type("Amount", "50");
+            TapAgainAfterNoReply("Recharge");
+            Assert.Equal(3, Phone.Alerts.Count(a => a == Unreachable));
+        }
+
+        [Fact]
         public void DeclinedConfirmationSendsNothing()
         {
             OpenOffers("50");

@@ -122,12 +122,10 @@ namespace dorsario._1.View
                             string url = propertyConfig.url;
 
                             // The number and amount are URL-encoded, but the other fields are
-                            // appended as they stand. The spaces before SELECTOR and LANGUAGE1
-                            // become part of the body the server receives.
-                            string postData = "TYPE=PPB&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + System.Net.WebUtility.UrlEncode(rechargeMsisdn) + "&AMOUNT=" + System.Net.WebUtility.UrlEncode(rechargeAmount) + " &SELECTOR=1 &LANGUAGE1=" + langCode;
+                            // appended as they stand.
+                            string postData = "TYPE=PPB&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + System.Net.WebUtility.UrlEncode(rechargeMsisdn) + "&AMOUNT=" + System.Net.WebUtility.UrlEncode(rechargeAmount) + "&SELECTOR=1&LANGUAGE1=" + langCode;
                             var result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData,this);
-                            // IsBusy is reset only when hitExtApi returns. If it throws, the outer
-                            // catch runs and IsBusy stays true.
+                            // If hitExtApi throws, the outer catch resets IsBusy.
                             IsBusy = false;
 
                             if (result != null)
@@ -189,6 +187,7 @@ namespace dorsario._1.View
             }
             catch (Exception)
             {
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

@@ -152,18 +152,18 @@ namespace dorsario._1.View
                             string Ip = propertyConfig.ip;
                             string port = propertyConfig.port;
                             string url = propertyConfig.url;
-                            // Values are joined without URL encoding, so a character such as '&'
-                            // or '=' in the PIN or token would split into extra fields. AMOUNT is
-                            // a fixed placeholder because for this type the product is chosen by
-                            // SELECTOR.
-                            string postData = "TYPE=DTH" + "&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + rechargeMsisdn + "&AMOUNT=VAS_BLNK_AMT" + "&SELECTOR=" + selector + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
+                            // Only the typed number is URL-escaped; a character such as '&' or '='
+                            // in the PIN or token would split into extra fields. AMOUNT is a fixed
+                            // placeholder because for this type the product is chosen by SELECTOR.
+                            string postData = "TYPE=DTH" + "&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&AMOUNT=VAS_BLNK_AMT" + "&SELECTOR=" + selector + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
 
                             IsBusy = false;
+                            ((Button)sender).IsEnabled = true;
 
-                            // On a null result the button stays disabled and no message is shown
-                            // here.
+                            // On a null result hitExtApi has shown its message; the form stays
+                            // filled for another try.
                             if (result != null)
                             {
                                 try
@@ -229,6 +229,7 @@ namespace dorsario._1.View
             catch (Exception)
             {
                 ((Button)sender).IsEnabled = true;
+                IsBusy = false;
                 // Any failure, including a missing service from DependencyService, resets the form
                 // and re-enables the button so a new attempt is possible.
                 picker.SelectedIndex = -1;

@@ -49,12 +49,12 @@ namespace dorsario._1.View
 
             int i = 0;
 
-            // In Arabic, i starts at column 2 and the loop below walks the columns right to left.
+            // In Arabic, i starts at column 1 and the loop below walks the columns right to left.
             // A toolbar button toggles the right-side slide menu, which is only created in this
             // branch.
             if (locale.Equals("ar"))
             {
-                i = 2;
+                i = 1;
 
                 this.ToolbarItems.Add(new ToolbarItem
                 {
@@ -79,9 +79,8 @@ namespace dorsario._1.View
 
             var menuList = commonUtil.getDashboardMenuList(catcode);
 
-            // Only two star rows and two star columns are declared. Tiles placed at column 2 or at
-            // rows beyond 1 fall outside these definitions, and Grid adds them as auto-sized
-            // tracks.
+            // Only two star rows and two star columns are declared. Tiles placed at rows beyond 1
+            // fall outside these definitions, and Grid adds them as auto-sized tracks.
             var grid = new Grid
             {
                 BackgroundColor = Color.White,
@@ -161,13 +160,13 @@ namespace dorsario._1.View
                 };
                 grid.Children.Add(layout, i, j);
                 // The left-to-right layout wraps after columns 0 and 1. The Arabic layout counts
-                // down from 2 and wraps below 0, so it walks three columns, 2, 1 and 0, per row.
+                // down from 1 and wraps below 0, so it walks the same two columns, 1 then 0.
                 if (locale.Equals("ar"))
                 {
                     i--;
                     if (i < 0)
                     {
-                        i = 2;
+                        i = 1;
                         j = j + 1;
                     }
                 }

@@ -191,6 +191,7 @@ namespace dorsario._1.View
             catch (Exception){
                 // This covers failures outside the reply parsing, such as a missing dependency
                 // service or a failed request.
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

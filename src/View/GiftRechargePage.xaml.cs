@@ -130,8 +130,8 @@ namespace dorsario._1.View
                         if (CrossConnectivity.Current.IsConnected)
                         {
                             // IsBusy drives the ActivityIndicator because indicator's
-                            // BindingContext is the page. If hitExtApi throws, IsBusy is never
-                            // reset and the indicator keeps spinning.
+                            // BindingContext is the page. If hitExtApi throws, the outer catch
+                            // resets IsBusy.
                             IsBusy = true;
                             string Ip = propertyConfig.ip;
                             string port = propertyConfig.port;
@@ -196,6 +196,7 @@ namespace dorsario._1.View
              
                 // Catches failures anywhere in the handler, including dependency services that are
                 // not registered, so an async void handler does not crash the app.
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

@@ -159,8 +159,9 @@ namespace dorsario._1.View
                             var response = await ViewModel.ExtApiRequestor.hitExtApi(ip, port, url, requestGw, this);
 
                             IsBusy = false;
-                            // When the response is null, the button stays disabled and the picker
-                            // keeps its selection.
+                            // When the response is null, the button is enabled again and the
+                            // picker keeps its selection.
+                            sender.IsEnabled = true;
                             if (response != null)
                             {
                                 try
@@ -222,8 +223,9 @@ namespace dorsario._1.View
             catch (Exception ex)
             {
                 // Any failure, including a missing credentials or device service, re-enables the
-                // button and clears the selection so the user can retry.
+                // button, stops the indicator and clears the selection so the user can retry.
                 sender.IsEnabled = true;
+                IsBusy = false;
                 picker.SelectedIndex = -1;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }

@@ -247,7 +247,8 @@ namespace dorsario._1.View
                                 polParam = "TYPE=VAS&MSISDN=" + msisdnNumber + "&IMEI=" + idendifier + "&MHASH=" + MHash + "&TOKEN=" + token + "&PIN=" + password + "&MSISDN2=" + subsMsisdn + "&AMOUNT=VAS_BLNK_AMT&SELECTOR=" + offer.SelectorID + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
                             string response = await ExtApiRequestor.hitExtApi(IP, port, urlReq, polParam, this);
 
-                            // A null response skips every alert; IsBusy is only cleared here.
+                            // A null response skips every alert; IsBusy is cleared here, or by the
+                            // outer catch when the request throws.
                             IsBusy = false;
                             if (response != null)
                             {
@@ -305,6 +306,7 @@ namespace dorsario._1.View
             catch(Exception exception)
             {
                 offer = null;
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

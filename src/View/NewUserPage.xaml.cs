@@ -146,6 +146,7 @@ namespace dorsario._1.View
             catch (Exception)
             {
                 sender.IsEnabled = true;
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

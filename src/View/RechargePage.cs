@@ -394,8 +394,11 @@ namespace dorsario._1.View
                             // This method will send the recharge request to TorveTix
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
                             // Cleared as soon as the reply arrives, before parsing, so a parse
-                            // failure also leaves the indicator stopped.
+                            // failure also leaves the indicator stopped. The button is enabled
+                            // again too: on a null reply hitExtApi has shown its message and the
+                            // form stays filled for another try.
                             this.IsBusy = false;
+                            sender.IsEnabled = true;
                             if (result!= null)
                             {
                                 // This is to parase the result from  the TorveTix
@@ -543,8 +546,10 @@ namespace dorsario._1.View
 
                             // This method will send the recharge request to TorveTix
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
-                            // Cleared before parsing, as in the fallback path.
+                            // Cleared before parsing, and the button enabled, as in the fallback
+                            // path.
                             this.IsBusy = false;
+                            sender.IsEnabled = true;
                             if (result != null)
                             {
                                 // This is to parase the result from  the TorveTix

@@ -120,8 +120,8 @@ namespace dorsario._1.View
                             string clientContent = "TYPE=RCREV&MSISDN=" + msisdnNumber + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&TXNID=" + Uri.EscapeDataString(rctxnId) + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
                             string text = await ExtApiRequestor.hitExtApi(Ip, port, url, clientContent, this);
-                            // IsBusy is not reset if hitExtApi throws. In that case the outer
-                            // catch shows the general error.
+                            // If hitExtApi throws, the outer catch resets IsBusy and shows the
+                            // general error.
                             IsBusy = false;
                             // A null reply shows nothing to the agent here.
                             if (text != null)
@@ -175,6 +175,7 @@ namespace dorsario._1.View
             }
             catch (Exception)
             {
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

@@ -78,6 +78,7 @@ namespace dorsario._1.View
 			// show up here.
 			this.productSelector = productSelector;
 			this.origProductSelector = productOrigSelector;
+			this.catCode = catcode;
 			// InitializeComponent must run before picker, subpicker and indicator are touched,
 			// since they are created from the XAML.
 			InitializeComponent();
@@ -157,9 +158,6 @@ namespace dorsario._1.View
 				var device = Xamarin.Forms.DependencyService.Get<IDevice>();
 				ICredentialsService storeService = DependencyService.Get<ICredentialsService>();
 				userMsisdn = storeService.UserName;
-				// Assigns the field to itself, so catCode stays at whatever it was before, not the
-				// catcode passed to the constructor.
-				catCode = catCode;
 				Boolean answer;
 				string imei = device.GetIdentifier();
 				string rechargeMsisdn = MobileNum.Text;
@@ -216,12 +214,12 @@ namespace dorsario._1.View
 							try
 							{
 								HttpContent content = new StringContent(jsonObj.ToString(), UTF8Encoding.UTF8, "application/json");
-								// .Result blocks the UI thread while waiting; a failure arrives
-								// wrapped in an AggregateException, which is caught below.
-								using (HttpResponseMessage response = client.PostAsync(propertyConfig.IrisURL, content).Result)
+								// Awaited, so the page stays responsive while waiting; a failure is
+								// caught below.
+								using (HttpResponseMessage response = await client.PostAsync(propertyConfig.IrisURL, content))
 								using (HttpContent content2 = response.Content)
 								{
-									dataResult = content2.ReadAsStringAsync().Result;
+									dataResult = await content2.ReadAsStringAsync();
 								}
 								var result = JsonConvert.DeserializeObject<IRISItems>(dataResult);
 								if (result.StatusCode == 0)
@@ -305,7 +303,8 @@ namespace dorsario._1.View
  								+ "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 								string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
 								IsBusy = false;
-								// A null result leaves the button disabled and the form filled.
+								// A null result enables the button again and leaves the form filled.
+								sender.IsEnabled = true;
 								if (result != null)
 								{
 									try
