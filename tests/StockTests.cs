@@ -178,6 +178,34 @@ namespace Tests
         }
 
         [Fact]
+        public void UnreachableServerLeavesEachFormToTryAgain()
+        {
+            LogIn(Distributor, "1111");
+            StopServer();
+            OpenFromMenu("TRANSFER");
+            Phone.Type("Mobile Number", Retailer);
+            Phone.Type("Amount", "300");
+            Phone.Tap("Transfer");
+            // While the question waits, a second tap cannot start a second transfer.
+            Assert.Throws<InvalidOperationException>(() => Phone.Tap("Transfer"));
+            Phone.Answer(true);
+            Assert.Equal(Unreachable, Phone.Alerts[^1]);
+            Phone.Tap("Transfer");
+            Assert.Equal(Confirm, Phone.PendingAlert);
+            Phone.Answer(false);
+
+            OpenFromMenu("RETURN STOCK");
+            Phone.Type("Mobile Number", Distributor);
+            Phone.Type("Amount", "100");
+            TapAgainAfterNoReply("Return");
+
+            OpenFromMenu("OTHER BALANCE");
+            Phone.Type("Mobile Number", Retailer);
+            TapAgainAfterNoReply("Check Balance");
+            Assert.Equal(3, Phone.Alerts.Count(a => a == Unreachable));
+        }
+
+        [Fact]
         public void DeclinedConfirmationSendsNothing()
         {
             LogIn(Distributor, "1111");

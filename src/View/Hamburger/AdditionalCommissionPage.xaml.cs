@@ -114,7 +114,7 @@ namespace dorsario._1.View.Hamburger
                             string Ip = propertyConfig.ip;                                              //Access ip address from property file
                             string port = propertyConfig.port;                                          //Access port from property file
                             string url = propertyConfig.url;                                            //Access url from property file
-                            string postData = "TYPE=COMMCALC&MSISDN=" + userMsisdn + "&MODULE=C2S&AMOUNT=" + rechargeAmount + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PRODUCT=N&SERVICE=" + serviceType + "&GATEWAY=" + gateway + "&LANGUAGE1 = " + langCode + " & LANGUAGE2 = " + langCode;
+                            string postData = "TYPE=COMMCALC&MSISDN=" + userMsisdn + "&MODULE=C2S&AMOUNT=" + rechargeAmount + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PRODUCT=N&SERVICE=" + serviceType + "&GATEWAY=" + gateway + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
                             // A null result skips all reply handling, so the agent sees no popup.
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
@@ -181,6 +181,7 @@ namespace dorsario._1.View.Hamburger
             {
                 // Catches failures from the dependency services, the connectivity check or the
                 // request itself.
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
 
             }

@@ -121,7 +121,8 @@ namespace dorsario._1.View.Hamburger
                             string postData = "TYPE=COMMCALC&MSISDN=" + userMsisdn + "&MODULE=" + serviceType + "&AMOUNT=" + rechargeAmount + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PRODUCT=" + product + "&SERVICE=N&GATEWAY=N&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
                             string result = await ViewModel.ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
-                            // If hitExtApi throws, this line is skipped and IsBusy stays true.
+                            // If hitExtApi throws, this line is skipped and the outer catch
+                            // resets IsBusy.
                             IsBusy = false;
 
                             if (result != null)
@@ -171,6 +172,7 @@ namespace dorsario._1.View.Hamburger
             }
             catch (Exception e)
             {
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

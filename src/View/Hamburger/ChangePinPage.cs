@@ -112,6 +112,9 @@ namespace dorsario._1.View.Hamburger
                             String postData = "TYPE=C2SCPN" + "&MSISDN=" + msisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&OLDPIN=" + roldPin + "&NEWPIN=" + rnewPin + "&CONFIRMPIN=" + rconfirmNewPin + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
                             String result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
                             IsBusy = false;
+                            // On a null result hitExtApi has shown its message; the fields stay
+                            // filled for another try.
+                            sender.IsEnabled = true;
                             if (result != null)
                             {
                                 try
@@ -191,9 +194,10 @@ namespace dorsario._1.View.Hamburger
             }
             catch (Exception ex)
             {
-                // Any failure outside the reply parsing ends here. It restores the button and
-                // clears the fields before showing the general error.
+                // Any failure outside the reply parsing ends here. It restores the button, stops
+                // the indicator and clears the fields before showing the general error.
                 sender.IsEnabled = true;
+                IsBusy = false;
                 oldPin.Text = "";
                 newPin.Text = "";
                 confirmNewPin.Text = "";

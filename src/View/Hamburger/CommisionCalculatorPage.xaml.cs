@@ -162,6 +162,7 @@ namespace dorsario._1.View.Hamburger
 
                 // Anything thrown before or during the request, such as a missing dependency
                 // service, ends here with the general error message.
+                IsBusy = false;
                 await DisplayAlert( propertyConfig.popupError,  propertyConfig.popupGeneralError,  propertyConfig.popupOk);
             }
         }
@@ -236,6 +237,7 @@ namespace dorsario._1.View.Hamburger
             catch (Exception)
             {
 
+                IsBusy = false;
                 await DisplayAlert( propertyConfig.popupError,  propertyConfig.popupGeneralError,  propertyConfig.popupOk);
             }
         }

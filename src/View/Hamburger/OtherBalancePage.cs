@@ -97,8 +97,7 @@ namespace dorsario._1.View.Hamburger
                 else
                 {
                     // The button is disabled while the request is in flight so repeated taps
-                    // cannot send a second request; every exit path except a null reply enables it
-                    // again.
+                    // cannot send a second request; every exit path enables it again.
                     sender.IsEnabled = false;
                     Boolean answer = true;
                     // The confirmation popup is shown only when the configuration asks for it;
@@ -129,7 +128,9 @@ namespace dorsario._1.View.Hamburger
                             // activity indicator, whose binding context is this page.
                             String result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
                             IsBusy = false;
-                            // A null result shows nothing here and the button stays disabled.
+                            // A null result shows nothing more here (hitExtApi has shown its
+                            // message) and the button is enabled again.
+                            sender.IsEnabled = true;
                             if (result != null)
                             {
                                 try
@@ -199,6 +200,7 @@ namespace dorsario._1.View.Hamburger
             catch (Exception)
             {
                 sender.IsEnabled = true;
+                IsBusy = false;
                 MobileNum.Text = "";
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }

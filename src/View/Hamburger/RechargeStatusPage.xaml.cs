@@ -107,8 +107,8 @@ namespace dorsario._1.View.Hamburger
                             // body as they are. The IMEI is sent twice, as IMEI and as MHASH.
                             var postData = "TYPE=RS&MSISDN=" + usermsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + pin + "&TXNID=" + Uri.EscapeDataString(TxnID) + "&LANGUAGE1=" + langCode;
                             String result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
-                            // IsBusy is reset only when hitExtApi returns. If it throws, the outer
-                            // catch shows the general error and the flag stays true.
+                            // IsBusy is reset here when hitExtApi returns. If it throws, the outer
+                            // catch resets it and shows the general error.
                             this.IsBusy = false;
                             // A null result shows nothing here, so any message for that case has
                             // to come from the requestor, which is given this page.
@@ -164,6 +164,7 @@ namespace dorsario._1.View.Hamburger
             }
             catch (Exception e)
             {
+                this.IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

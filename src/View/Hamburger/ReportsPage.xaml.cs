@@ -145,8 +145,8 @@ namespace dorsario._1.View.Hamburger
 
                         string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
 
-                        // IsBusy is reset right after the request only. If hitExtApi throws, the
-                        // outer catch shows the general error and the indicator stays on.
+                        // IsBusy is reset right after the request. If hitExtApi throws, the
+                        // outer catch resets it and shows the general error.
                         IsBusy = false;
                         // A null result brings no popup or status check here.
                         if (result != null)
@@ -233,6 +233,7 @@ namespace dorsario._1.View.Hamburger
                 }
             } catch (Exception)
             {
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }

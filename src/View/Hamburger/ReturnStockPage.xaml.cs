@@ -150,9 +150,11 @@ namespace dorsario._1.View.Hamburger
                                 + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&AMOUNT=" + Uri.EscapeDataString(rechargeAmount) + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
-                            // IsBusy is cleared before the reply is checked, so the indicator
-                            // stops even when the reply is null or cannot be parsed.
+                            // IsBusy is cleared and the button enabled before the reply is
+                            // checked, so both are reset even when the reply is null or cannot be
+                            // parsed.
                             IsBusy = false;
+                            sender.IsEnabled = true;
                             if (result != null)
                             {
                                 try
@@ -227,6 +229,7 @@ namespace dorsario._1.View.Hamburger
                 // Any other failure, such as a missing dependency service, re-enables the button,
                 // clears both fields and shows the general error popup.
                 sender.IsEnabled = true;
+                IsBusy = false;
                 MobileNum.Text = "";
                 Amt.Text = "";
                 await this.DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);

@@ -92,7 +92,7 @@ namespace dorsario._1.View.Hamburger
                 else
                 {
                     bool answer = true;
-                    sender.IsEnabled = true;
+                    sender.IsEnabled = false;
 
                     // The confirmation dialog appears only when popupConfirmTxnReq is set.
                     // Otherwise answer stays true and the request goes out straight away.
@@ -116,6 +116,7 @@ namespace dorsario._1.View.Hamburger
                             var postData = "TYPE=TRF&MSISDN=" + usermsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&AMOUNT=" + Uri.EscapeDataString(rechargeAmount) + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
                             var result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData,this);
                             this.IsBusy = false;
+                            sender.IsEnabled = true;
                             // A null result produces no popup here. The fields keep their text,
                             // and any message is left to hitExtApi, which receives this page.
                             if (result != null)
@@ -184,6 +185,7 @@ namespace dorsario._1.View.Hamburger
             catch (Exception)
             {
                 sender.IsEnabled = true;
+                this.IsBusy = false;
                 MobileNum.Text = "";
                 Amt.Text = "";
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);

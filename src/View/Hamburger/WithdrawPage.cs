@@ -185,6 +185,8 @@ namespace dorsario._1.View.Hamburger
             {
                 // Any failure before or outside the reply parsing, such as a missing dependency
                 // service, ends up here with a generic error.
+                sender.IsEnabled = true;
+                IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);
             }
         }
