@@ -82,7 +82,7 @@ namespace dorsario._1
                 {
                     await DisplayAlert(propertyConfig.AccessStorageDenied,propertyConfig.AccessDeniedMsg,propertyConfig.popupOk);
                 }
-                else if (phonestatus != PermissionStatus.Unknown)
+                else if (phonestatus != PermissionStatus.Granted && phonestatus != PermissionStatus.Unknown)
                 {
                     await DisplayAlert(propertyConfig.AccessPhoneDenied, propertyConfig.AccessDeniedMsg, propertyConfig.popupOk);
                 }

@@ -67,8 +67,9 @@ namespace dorsario._1
                         IsBusy = false;
                         emptyLabel.IsVisible = true;
 
-                        // When the requestor returns null the button stays disabled and no popup
-                        // is shown here.
+                        // When the requestor returns null the button is enabled again and no
+                        // popup is shown here.
+                        sender.IsEnabled = true;
                         if (result != null)
                         {
                             try

@@ -1,4 +1,6 @@
+using System.Globalization;
 using dorsario._1;
+using dorsario._1.LocaleFiles;
 using dorsario._1.View;
 using dorsario._1.View.Hamburger;
 using StubServer;
@@ -127,6 +129,37 @@ namespace Tests
         }
 
         [Fact]
+        public void UnreachableServerLeavesPinChangeAndSignInToTryAgain()
+        {
+            LogIn(Retailer, "1234");
+            StopServer();
+            OpenFromMenu("OPTIONS");
+            Phone.Tap("Change PIN");
+            Phone.Type("Old PIN", "1234");
+            Phone.Type("New PIN", "5678");
+            Phone.Type("Confirm New PIN", "5678");
+            TapAgainAfterNoReply("Change");
+
+            OpenFromMenu("SIGN OUT");
+            LogIn(Retailer, "1234");
+            Phone.Tap("Verify");
+            Assert.Equal(new[] { Unreachable, Unreachable }, Phone.Alerts.TakeLast(2));
+            Assert.IsType<PinAuthPage>(Phone.CurrentPage);
+        }
+
+        [Fact]
+        public void ArabicDashboardPutsItsTilesInItsTwoColumnsFromTheRight()
+        {
+            Phone.Run(() => AppResources.Culture = new CultureInfo("ar"));
+            LogIn(Retailer, "1234");
+            var page = Assert.IsType<DashBoardPage>(Phone.CurrentPage);
+            // The logo spans row 0; the tiles follow from the right, two to a row.
+            var places = Phone.Run(() => ((Grid)page.Content).Children.Skip(1)
+                .Select(tile => (Grid.GetColumn(tile), Grid.GetRow(tile))).Take(4).ToList());
+            Assert.Equal(new[] { (1, 1), (0, 1), (1, 2), (0, 2) }, places);
+        }
+
+        [Fact]
         public void ChangeLanguageFromOptionsShowsSpanish()
         {
             LogIn(Retailer, "1234");
@@ -215,6 +248,13 @@ namespace Tests
         {
             Phone.Type("Mobile Number", "9a1b1000002345");
             Assert.Contains("Mobile Number: 9110000023\n", Phone.Screen());
+
+            // Text cleared to null by code passes both behaviours.
+            var number = Phone.Run(() => ((MainPage)Phone.CurrentPage).FindByName<Entry>("etopMsisdn"));
+            Phone.Run(() => number.Text = null);
+            Phone.Type("Mobile Number", Retailer);
+            Phone.Tap("ENTER");
+            Assert.IsType<PinAuthPage>(Phone.CurrentPage);
         }
     }
 

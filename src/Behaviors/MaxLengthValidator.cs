@@ -67,8 +67,9 @@ namespace dorsario._1.Behaviors
           {
             // Text longer than MaxLength is cut back to the first MaxLength characters. With
             // MaxLength 10, pasting 12 characters keeps the first 10. Setting Text raises
-            // TextChanged again, but the shorter text then passes the check.
-            if (e.NewTextValue.Length > 0 ) {
+            // TextChanged again, but the shorter text then passes the check. Null text (a cleared
+            // binding) is left alone.
+            if (!string.IsNullOrEmpty(e.NewTextValue)) {
                 if(e.NewTextValue.Length > MaxLength)
                  ((Entry)sender).Text = e.NewTextValue.Substring(0, MaxLength);
             }

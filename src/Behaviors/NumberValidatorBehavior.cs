@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using dorsario._1.LocaleFiles;
 
 namespace dorsario._1.Behaviors
 {
     /// <summary>
-    /// Accepts only text that parses as a long, and removes the last typed character when it does
-    /// not parse.
+    /// Accepts only text that parses as a long, and removes the characters that are not digits
+    /// when it does not parse.
     /// </summary>
     public class NumberValidatorBehavior : Behavior<Entry>
     {
@@ -81,14 +82,14 @@ namespace dorsario._1.Behaviors
             // count as valid. An empty string is invalid.
             IsValid = long.TryParse(e.NewTextValue, out res);
 
-            if (e.NewTextValue.Length > 0)
+            if (!string.IsNullOrEmpty(e.NewTextValue))
             {
                 // This branch runs only within the length limit; text over MaxLength is left as it
-                // is, so this behavior does not cap length by itself. For "12a", the last
-                // character is dropped and "12" is written back.
+                // is, so this behavior does not cap length by itself. For "1a2", the "a" is dropped
+                // and "12" is written back.
                 if (!(e.NewTextValue.Length > MaxLength))
                 {
-                    ((Entry)sender).Text = IsValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1).Trim();
+                    ((Entry)sender).Text = IsValid ? e.NewTextValue : Regex.Replace(e.NewTextValue, "[^0-9]", "");
                 }
             }
         }

@@ -26,13 +26,13 @@ namespace dorsario._1.ViewModel
                 {
                     string hitUrl = "https://" + ip + ":" + port + url;
                     byte[] byteArray = Encoding.UTF8.GetBytes(postData);
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     client.BaseAddress = new Uri(hitUrl);
                     client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/plain"));
                     HttpContent content = new ByteArrayContent(byteArray);
                     content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain");
 
-                    using (HttpResponseMessage response = await client.PostAsync(hitUrl, content).ConfigureAwait(false))
+                    using (HttpResponseMessage response = await client.PostAsync(hitUrl, content))
                     using (HttpContent responseContent = response.Content)
                     {
                         // The body is returned whatever the HTTP status code is.
