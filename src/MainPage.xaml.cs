@@ -198,7 +198,7 @@ namespace dorsario._1
         {
             // Below Android 6.0 (API 23) permissions are granted at install time, so the runtime
             // request is skipped.
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 validateAndMove();
             }

@@ -41,27 +41,27 @@ namespace dorsario._1.Behaviors
             get
             {
                 int fieldMaxLength = 20;
-                if (((string)GetValue(MaxLengthProperty)).Equals("Mobile"))
+                if (Type.Equals("Mobile"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Mobile);
                 }
-                else if (((string)GetValue(MaxLengthProperty)).Equals("Pin"))
+                else if (Type.Equals("Pin"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Pin);
                 }
-                else if (((string)GetValue(MaxLengthProperty)).Equals("TxnId"))
+                else if (Type.Equals("TxnId"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_TxnId);
                 }
-                else if (((string)GetValue(MaxLengthProperty)).Equals("Amt"))
+                else if (Type.Equals("Amt"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Amt);
                 }
-                else if (((string)GetValue(MaxLengthProperty)).Equals("Otp"))
+                else if (Type.Equals("Otp"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Otp);
                 }
-                else if (((string)GetValue(MaxLengthProperty)).Equals("Default"))
+                else if (Type.Equals("Default"))
                 {
                     fieldMaxLength = Convert.ToInt32(AppResources.Maxlength_Default);
                 }

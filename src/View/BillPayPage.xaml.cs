@@ -42,7 +42,7 @@ namespace dorsario._1.View
                     ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() => {
                             // SlideMenu is assigned only on the side-menu path, and this command
@@ -63,7 +63,7 @@ namespace dorsario._1.View
                 {
                     ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(msisdnNumber, catcode)))
                     });

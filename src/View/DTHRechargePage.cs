@@ -41,7 +41,7 @@ namespace dorsario._1.View
                     ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -64,7 +64,7 @@ namespace dorsario._1.View
                 {
                     ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(userMsisdn, catcode)))
                     });
@@ -111,8 +111,8 @@ namespace dorsario._1.View
                 userMsisdn = storeService.UserName;
                 string imei = device.GetIdentifier();
 
-                string rechargeMsisdn = (MobileNum.Text);
-                string rechargePin = (storeService.Password);
+                string rechargeMsisdn = MobileNum.Text;
+                string rechargePin = storeService.Password;
 
                 // MHASH is sent as the same device identifier as IMEI.
                 string MHASH = imei;

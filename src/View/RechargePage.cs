@@ -63,7 +63,7 @@ namespace dorsario._1.View
                 {
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() => {
                             // SlideMenu is assigned only in this side-menu branch, after the
@@ -90,7 +90,7 @@ namespace dorsario._1.View
                     //For tool bar item.
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         // to redirect DashBoardPage using this event.
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(msisdnNumber, catcode))),

@@ -34,7 +34,7 @@ namespace dorsario._1.View
                     this.ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -58,7 +58,7 @@ namespace dorsario._1.View
                 {
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(userMsisdn, catcode)))
                     });
@@ -134,7 +134,7 @@ namespace dorsario._1.View
                                     // "Done". If there are too few fields, the
                                     // IndexOutOfRangeException is caught below and shows the
                                     // response error.
-                                    string[] response = (text).Split('&');
+                                    string[] response = text.Split('&');
                                     string msg = response[2];
                                     string[] msgText = msg.Split('=');
                                     string message = msgText[1];

@@ -39,7 +39,7 @@ namespace dorsario._1.View.Hamburger
 				var toolbarItem = new ToolbarItem
 				{
 					Text = propertyConfig.HamburgerName,
-					Icon = (FileImageSource)propertyConfig.HamburgerImage,
+					Icon = propertyConfig.HamburgerImage,
 					Command = new Command(() =>
 					{
 						// SlideMenu is assigned only in the Spanish branch, the same branch that

@@ -33,7 +33,7 @@ namespace dorsario._1.View.Hamburger
                 ToolbarItems.Add(new ToolbarItem()
                 {
                     Text = propertyConfig.HamburgerName,
-                    Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                    Icon = propertyConfig.HamburgerImage,
                     Order = ToolbarItemOrder.Secondary,
                     Command = new Xamarin.Forms.Command(() =>
                     {

@@ -31,7 +31,7 @@ namespace dorsario._1.View.Hamburger
             InitializeComponent();
             BindingContext = propertyConfig;
 
-            string locale = LocaleFiles.AppResources.Culture.Name.ToString();
+            string locale = LocaleFiles.AppResources.Culture.Name;
             // Only a culture named exactly "ar" gets the custom toolbar. Other cultures, including
             // regional Arabic names, keep the default back button.
             if (locale.Equals("ar"))
@@ -46,7 +46,7 @@ namespace dorsario._1.View.Hamburger
                     this.ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -73,7 +73,7 @@ namespace dorsario._1.View.Hamburger
                     // back to an earlier page.
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(userMsisdn, catcode)))
                     });

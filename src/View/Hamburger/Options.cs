@@ -42,7 +42,7 @@ namespace dorsario._1.View.Hamburger
                     this.ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -66,7 +66,7 @@ namespace dorsario._1.View.Hamburger
                 {
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(userMsisdn,catcode)))
                     });

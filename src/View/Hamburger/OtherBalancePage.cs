@@ -38,7 +38,7 @@ namespace dorsario._1.View.Hamburger
                     {
                         Text = propertyConfig.HamburgerName,
 
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -56,7 +56,7 @@ namespace dorsario._1.View.Hamburger
                 {
                     ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => { await Navigation.PushAsync(new DashBoardPage(msisdnNumber,catcode)); })
                     });

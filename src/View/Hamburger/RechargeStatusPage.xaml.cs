@@ -39,7 +39,7 @@ namespace dorsario._1.View.Hamburger
                     ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -56,7 +56,7 @@ namespace dorsario._1.View.Hamburger
                 }
                 else
                 {
-                    ToolbarItems.Add(new ToolbarItem { Icon = (FileImageSource)propertyConfig.rightArrow, Order = ToolbarItemOrder.Primary, Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(usermsisdn, catcode))) });
+                    ToolbarItems.Add(new ToolbarItem { Icon = propertyConfig.rightArrow, Order = ToolbarItemOrder.Primary, Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(usermsisdn, catcode))) });
                 }
 
             }

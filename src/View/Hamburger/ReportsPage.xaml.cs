@@ -33,7 +33,7 @@ namespace dorsario._1.View.Hamburger
                 NavigationPage.SetHasBackButton(this, false);
                 if (isLocatedSidemenu)
                 {
-                    this.ToolbarItems.Add(new ToolbarItem { Text = propertyConfig.HamburgerName, Icon = (FileImageSource)propertyConfig.HamburgerImage, Order = ToolbarItemOrder.Primary,
+                    this.ToolbarItems.Add(new ToolbarItem { Text = propertyConfig.HamburgerName, Icon = propertyConfig.HamburgerImage, Order = ToolbarItemOrder.Primary,
                     Command = new Command(() =>
                     {
                         if (this.SlideMenu.IsShown)
@@ -51,7 +51,7 @@ namespace dorsario._1.View.Hamburger
                 }
                 else
                 {
-                    this.ToolbarItems.Add(new ToolbarItem { Icon = (FileImageSource)propertyConfig.rightArrow, Order = ToolbarItemOrder.Primary,
+                    this.ToolbarItems.Add(new ToolbarItem { Icon = propertyConfig.rightArrow, Order = ToolbarItemOrder.Primary,
                     Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(usermsisdn, catcode))) });
                 }
             }

@@ -49,7 +49,7 @@ namespace dorsario._1.View.Hamburger
                     this.ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)this.propertyConfig.HamburgerImage,
+                        Icon = this.propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() => {
                             if (SlideMenu.IsShown)
@@ -71,7 +71,7 @@ namespace dorsario._1.View.Hamburger
                 {
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)this.propertyConfig.rightArrow,
+                        Icon = this.propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () => await Navigation.PushAsync(new DashBoardPage(usermsisdn, catcode)))
 

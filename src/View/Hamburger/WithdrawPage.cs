@@ -38,7 +38,7 @@ namespace dorsario._1.View.Hamburger
                     this.ToolbarItems.Add(new ToolbarItem
                     {
                         Text = propertyConfig.HamburgerName,
-                        Icon = (FileImageSource)propertyConfig.HamburgerImage,
+                        Icon = propertyConfig.HamburgerImage,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(() =>
                         {
@@ -61,7 +61,7 @@ namespace dorsario._1.View.Hamburger
                 {
                     this.ToolbarItems.Add(new ToolbarItem
                     {
-                        Icon = (FileImageSource)propertyConfig.rightArrow,
+                        Icon = propertyConfig.rightArrow,
                         Order = ToolbarItemOrder.Primary,
                         Command = new Command(async () =>
                        {
@@ -130,7 +130,7 @@ namespace dorsario._1.View.Hamburger
 
                             // Returns null when the request gives no usable reply; in that case
                             // nothing further is shown here.
-                            string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, (ContentPage)this);
+                            string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
                             // Cleared as soon as the call returns, so the bound activity indicator
                             // stops before any dialog appears.
                             IsBusy = false;
