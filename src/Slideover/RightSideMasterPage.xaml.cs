@@ -166,7 +166,6 @@ namespace dorsario._1.Slideover
                                         Dictionary<string, string> productDict1;
                                         subProductDict.TryGetValue(selectors[2], out productDict1);
                                         productDict1.Add(selectors[0], selectors[1] + "-" + selectors[3]);
-                                        productDict1 = null;
                                     }
                                     else
                                     {

@@ -442,7 +442,6 @@ namespace dorsario._1.View
                                         Dictionary<string, string> productDict1;
                                        subProductDict.TryGetValue(valueList[2], out productDict1);
                                         productDict1.Add(valueList[0], valueList[1] + "-" + valueList[3]);
-                                        productDict1 = null;
                                     }
                                     else
                                     {

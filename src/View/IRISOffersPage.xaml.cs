@@ -107,13 +107,11 @@ namespace dorsario._1.View
             try
             {
                 IDevice device = DependencyService.Get<IDevice>();
-                ICredentialsService credentialsService;
-                credentialsService = DependencyService.Get<ICredentialsService>();
+                ICredentialsService credentialsService = DependencyService.Get<ICredentialsService>();
                 // Credentials are reread on each submit, so the constructor's userMsisdn is
                 // replaced by the stored user name.
                 userMsisdn = credentialsService.UserName;
                 string imei = device.GetIdentifier();
-                string subsMsisdn = this.subsMsisdn;
                 string userPin = credentialsService.Password;
                 // MHASH is sent with the same value as IMEI.
                 string mhash = imei;
@@ -141,11 +139,9 @@ namespace dorsario._1.View
                             IsBusy = true;
                             String ip = propertyConfig.ip;
                             String port = propertyConfig.port;
-                            String url = propertyConfig.url;
-
                             // Bonus and offer id go on the URL query while the rest goes in the
                             // request body; REFNUM is always 1.
-                            url = propertyConfig.url + "&BONUS=" + selectedOffer.Commission + "&OFFERID=" + selectedOffer.OfferID + "&REFNUM=1";
+                            String url = propertyConfig.url + "&BONUS=" + selectedOffer.Commission + "&OFFERID=" + selectedOffer.OfferID + "&REFNUM=1";
 
                             String requestGw = "";
                             // Only "RC" and "VAS" build a body; any other service leaves requestGw
@@ -197,7 +193,7 @@ namespace dorsario._1.View
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     sender.IsEnabled = true;
                                     picker.SelectedIndex = -1;
@@ -220,7 +216,7 @@ namespace dorsario._1.View
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure, including a missing credentials or device service, re-enables the
                 // button, stops the indicator and clears the selection so the user can retry.

@@ -37,7 +37,6 @@ namespace dorsario._1.View
             this.catcode = catcode;
             this.subsMsisdn = subsMsisdn;
             this.amount = amount;
-            this.msisdnNumber = msisdnNumber;
             this.origProductSelector = origProductSelector;
             var selectedLang = AppResources.Culture.Name;
             List<KeyValuePair<Offer, Offer>> offers = offerSelector.ToList();
@@ -188,7 +187,6 @@ namespace dorsario._1.View
                 // replaces the msisdnNumber passed to the constructor.
                 msisdnNumber = _credentialsService.UserName;
                 string idendifier = device.GetIdentifier();
-                string subsMsisdn = this.subsMsisdn;
                 string password = _credentialsService.Password;
                 // The MHASH parameter carries the same value as the device identifier.
                 string MHash = idendifier;
@@ -234,10 +232,9 @@ namespace dorsario._1.View
                             IsBusy = true;
                             var IP = propertyConfig.ip;
                             var port = propertyConfig.port;
-                            var urlReq = propertyConfig.urlIris;
                             // The commission is written with a dot as the decimal mark, so a
                             // culture that formats 1.5 as "1,5" still sends BONUS=1.5.
-                            urlReq = propertyConfig.urlIris + "&BONUS=" + offer.Commission.ToString().Replace(",", ".") + "&OFFERID=" + offer.OfferID + "&REFNUM=1";
+                            var urlReq = propertyConfig.urlIris + "&BONUS=" + offer.Commission.ToString().Replace(",", ".") + "&OFFERID=" + offer.OfferID + "&REFNUM=1";
                             var polParam = "";
                             // Only RC and VAS build parameters. Any other service sends an empty
                             // polParam.
@@ -284,7 +281,7 @@ namespace dorsario._1.View
                                     }
 
                                 }
-                                catch (Exception exception) {
+                                catch (Exception) {
                                     offer = null;
                                     await DisplayAlert(propertyConfig.popupError, propertyConfig.popupErrorResponse, propertyConfig.popupOk);
                                 }
@@ -303,7 +300,7 @@ namespace dorsario._1.View
                     }
                 }
             }
-            catch(Exception exception)
+            catch(Exception)
             {
                 offer = null;
                 IsBusy = false;

@@ -18,7 +18,7 @@ namespace dorsario._1.View
             this.Icon = "Options_SideMenu.png";
             // Interim title; the XAML binds Title to HamburgerName, which replaces it once
             // BindingContext is set below.
-            this.Title = Title = "Personal Organiser";
+            Title = "Personal Organiser";
             InitializeComponent();
 
             this.catcode = catcode;

@@ -108,8 +108,7 @@ namespace dorsario._1.View
 
                     if (answer)
                     {
-                        var isConnected = CrossConnectivity.Current.IsConnected;
-                        if (isConnected)
+                        if (CrossConnectivity.Current.IsConnected)
                         {
                             IsBusy = true;
                             var Ip = propertyConfig.ip;

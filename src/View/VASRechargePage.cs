@@ -121,11 +121,9 @@ namespace dorsario._1.View
 					});
 				}
 			}
-			int index = 0;
 			foreach (string key in productSelector.Keys)
 			{
 				picker.Items.Add(key);
-				index++;
 			}
 			// This handler runs alongside picker_OnSelectedIndexChanged from the XAML, and both
 			// write subProductSelector and selectorName.
@@ -186,7 +184,6 @@ namespace dorsario._1.View
 					sender.IsEnabled = false;
 					Boolean irisOffersLoad = propertyConfig.IrisOffersAllowed;
 					IsBusy = true;
-					sender.IsEnabled = false;
 					if (irisOffersLoad)
 					{
 						Dictionary<Offer, Offer> irisOffersSelector = new Dictionary<Offer, Offer>();
@@ -254,7 +251,7 @@ namespace dorsario._1.View
 									irisOffersLoad = false;
 								}
 							}
-							catch (AggregateException e)
+							catch (AggregateException)
 							{
 								irisOffersLoad = false;
 							}
@@ -338,7 +335,7 @@ namespace dorsario._1.View
 											Application.Current.MainPage = new NavigationPage(new MainPage());
 										}
 									}
-									catch (Exception exc)
+									catch (Exception)
 									{
 										sender.IsEnabled = true;
 										IsBusy = false;
@@ -377,7 +374,7 @@ namespace dorsario._1.View
 				}
 
 			}
-			catch (Exception ee)
+			catch (Exception)
 			{
 				sender.IsEnabled = true;
 				IsBusy = false;

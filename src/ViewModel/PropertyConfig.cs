@@ -48,8 +48,7 @@ namespace dorsario._1.ViewModel
         /// </summary>
         public TextAlignment Entry_TextAlign {
             get {
-                string Temp = AppResources.Entry_TextAlign;
-                return (TextAlignment)int.Parse(Temp);
+                return (TextAlignment)int.Parse(AppResources.Entry_TextAlign);
 
             }
         }
@@ -59,67 +58,57 @@ namespace dorsario._1.ViewModel
         /// </summary>
         public Color Fn_SubmitButon_Color {
             get {
-                string Temp = AppResources.Fn_SubmitButon_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Fn_SubmitButon_Color);
             }
         }
         public Color Fn_SubmitButon_TextColor {
             get {
-                string Temp = AppResources.Fn_SubmitButon_TextColor;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Fn_SubmitButon_TextColor);
             }
         }
         public Color hamburgerMenuColor {
             get
             {
-                string Temp = AppResources.hamburgerMenuColor;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.hamburgerMenuColor);
             }
         }
         public Color dashboardPage_gridColor
         {
             get
             {
-                string Temp = AppResources.dashboardPage_gridColor;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.dashboardPage_gridColor);
             }
         }
         public Color LoginScrns_Buton_TextColor {
             get {
-                string Temp = AppResources.LoginScrns_Buton_TextColor;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.LoginScrns_Buton_TextColor);
             }
         }
         
         public Color loginScrens_Bg_Color {
             get {
-                string Temp = AppResources.loginScrens_Bg_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.loginScrens_Bg_Color);
             }
         }
         public Color Login_Entry_Color {
             get {
-                string Temp = AppResources.Login_Entry_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Login_Entry_Color);
             }
         }
         public Color Fn_Label_Color {
             
             get {
-                string Temp = AppResources.Fn_Label_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Fn_Label_Color);
             }
         }
         public Color Fn_Placholder_Color {
             get {
-                string Temp = AppResources.Fn_Placholder_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Fn_Placholder_Color);
             }
         }
         public Color Login_Label_Color {
             get {
-                string Temp = AppResources.Login_Label_Color;
-                return (Color.FromHex(Temp));
+                return Color.FromHex(AppResources.Login_Label_Color);
             }
         }
 

@@ -157,7 +157,7 @@ namespace dorsario._1.View.Hamburger
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception exception)
+                                catch (Exception)
                                 {
                                     await DisplayAlert(propertyConfig.popupError, propertyConfig.popupErrorResponse, propertyConfig.popupOk);
                                 }
@@ -170,7 +170,7 @@ namespace dorsario._1.View.Hamburger
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);

@@ -35,7 +35,6 @@ namespace dorsario._1.View.Hamburger
 			{
 				NavigationPage.SetHasBackButton(this, false);
 				Locale.Text = "Inglés";
-				var toolbarItems = ToolbarItems;
 				var toolbarItem = new ToolbarItem
 				{
 					Text = propertyConfig.HamburgerName,
@@ -58,7 +57,7 @@ namespace dorsario._1.View.Hamburger
 				toolbarItem.Order = ToolbarItemOrder.Secondary;
 
 
-				toolbarItems.Add(toolbarItem);
+				ToolbarItems.Add(toolbarItem);
 				SlideMenu = new RightSideMasterPage(usermsisdn, catcode);
 			}
 			else

@@ -163,7 +163,7 @@ namespace dorsario._1.View.Hamburger
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     sender.IsEnabled = true;
                                     oldPin.Text = "";
@@ -192,7 +192,7 @@ namespace dorsario._1.View.Hamburger
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure outside the reply parsing ends here. It restores the button, stops
                 // the indicator and clears the fields before showing the general error.

@@ -116,13 +116,12 @@ namespace dorsario._1.View.Hamburger
                             {
                                 try
                                 {
-                                    string[] mySplitResult;
                                     // The reply is read by position, not by key: field 1 holds the
                                     // status and field 2 the message, each as name=value. A reply
                                     // with fewer than three fields, or a field without '=', throws
                                     // IndexOutOfRangeException and ends in the response-error
                                     // alert below.
-                                    mySplitResult = result.Split('&');
+                                    string[] mySplitResult = result.Split('&');
 
                                     string message = mySplitResult[2];
                                     string[] msgText = message.Split('=');
@@ -149,7 +148,7 @@ namespace dorsario._1.View.Hamburger
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception e)
+                                catch (Exception)
                                 {
                                     await DisplayAlert(propertyConfig.popupError, propertyConfig.popupErrorResponse, propertyConfig.popupOk);
                                 }
@@ -162,7 +161,7 @@ namespace dorsario._1.View.Hamburger
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 this.IsBusy = false;
                 await DisplayAlert(propertyConfig.popupError, propertyConfig.popupGeneralError, propertyConfig.popupOk);

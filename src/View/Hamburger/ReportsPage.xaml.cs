@@ -153,15 +153,13 @@ namespace dorsario._1.View.Hamburger
                         {
                             try
                             {
-                                string[] splitBuffer;
-                                string[] spiltBuffer1;
                                 // Reply is read as '&'-separated "key=value" fields by position:
                                 // field 1 holds the status code, field 2 the message text. A reply
                                 // with fewer fields throws here and shows the error-response popup
                                 // instead.
-                                splitBuffer = result.Split('&');
+                                string[] splitBuffer = result.Split('&');
                                 var message = splitBuffer[2];
-                                spiltBuffer1 = message.Split('=');
+                                string[] spiltBuffer1 = message.Split('=');
                                 message = spiltBuffer1[1];
                                 if (locale.Equals("ar"))
                                 {

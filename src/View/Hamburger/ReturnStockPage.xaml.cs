@@ -192,7 +192,7 @@ namespace dorsario._1.View.Hamburger
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception e)
+                                catch (Exception)
                                 {
                                     sender.IsEnabled = true;
                                     MobileNum.Text = "";
@@ -224,7 +224,7 @@ namespace dorsario._1.View.Hamburger
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any other failure, such as a missing dependency service, re-enables the button,
                 // clears both fields and shows the general error popup.

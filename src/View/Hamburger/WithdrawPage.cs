@@ -167,7 +167,7 @@ namespace dorsario._1.View.Hamburger
                                         Application.Current.MainPage = new NavigationPage(new MainPage());
                                     }
                                 }
-                                catch (Exception e)
+                                catch (Exception)
                                 {
                                     await DisplayAlert(propertyConfig.popupError, propertyConfig.popupErrorResponse, propertyConfig.popupOk);
                                 }
@@ -181,7 +181,7 @@ namespace dorsario._1.View.Hamburger
                     sender.IsEnabled = true;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any failure before or outside the reply parsing, such as a missing dependency
                 // service, ends up here with a generic error.
