@@ -10,13 +10,13 @@ namespace dorsario._1.Behaviors
         /// The bindable property is registered under the name "Type" and holds a field-type key,
         /// not a number; MaxLength is derived from it.
         /// </summary>
-        public static readonly BindableProperty MaxLengthProperty =
+        public static readonly BindableProperty TypeProperty =
            BindableProperty.Create("Type", typeof(string), typeof(MaxLengthValidator), "Default");
 
          public string Type
         {
-            get { return (string)GetValue(MaxLengthProperty); }
-            set { SetValue(MaxLengthProperty, value); }
+            get { return (string)GetValue(TypeProperty); }
+            set { SetValue(TypeProperty, value); }
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace dorsario._1.Behaviors
             }
             // Assigning MaxLength ignores the given number and resets Type to "Default", so a
             // length can only be chosen through Type.
-            set { SetValue(MaxLengthProperty, "Default"); }
+            set { SetValue(TypeProperty, "Default"); }
         }
 
         protected override void OnAttachedTo(Entry bindable)

@@ -19,7 +19,7 @@ namespace dorsario._1.Behaviors
         /// Shares the name "Type" and the owner type MaxLengthValidator with the property in
         /// MaxLengthValidator.
         /// </summary>
-        public static readonly BindableProperty MaxLengthProperty =
+        public static readonly BindableProperty TypeProperty =
            BindableProperty.Create("Type", typeof(string), typeof(MaxLengthValidator), "Default");
 
         public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
@@ -32,8 +32,8 @@ namespace dorsario._1.Behaviors
 
         public string Type
         {
-            get { return (string)GetValue(MaxLengthProperty); }
-            set { SetValue(MaxLengthProperty, value); }
+            get { return (string)GetValue(TypeProperty); }
+            set { SetValue(TypeProperty, value); }
         }
 
         public int MaxLength
@@ -67,7 +67,7 @@ namespace dorsario._1.Behaviors
                 }
                 return fieldMaxLength;
             }
-            set { SetValue(MaxLengthProperty, "Default"); }
+            set { SetValue(TypeProperty, "Default"); }
         }
         protected override void OnAttachedTo(Entry bindable)
         {

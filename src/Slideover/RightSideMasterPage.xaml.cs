@@ -137,10 +137,10 @@ namespace dorsario._1.Slideover
                 {
                     try
                     {
-                        string[] resplitRes = result.Split('&');
-                        string message = resplitRes[2];
-                        string[] ResPlitExpected = message.Split('=');
-                        message = ResPlitExpected[1];
+                        string[] responseParts = result.Split('&');
+                        string message = responseParts[2];
+                        string[] msgText = message.Split('=');
+                        message = msgText[1];
 
                         string[] products = message.Split(',');
                         ///split to selector
@@ -163,9 +163,9 @@ namespace dorsario._1.Slideover
                                     productOrigDict.Add(selectors[1], selectors[0]);
                                     if (subProductDict.ContainsKey(selectors[2]))
                                     {
-                                        Dictionary<string, string> productDict1;
-                                        subProductDict.TryGetValue(selectors[2], out productDict1);
-                                        productDict1.Add(selectors[0], selectors[1] + "-" + selectors[3]);
+                                        Dictionary<string, string> groupDict;
+                                        subProductDict.TryGetValue(selectors[2], out groupDict);
+                                        groupDict.Add(selectors[0], selectors[1] + "-" + selectors[3]);
                                     }
                                     else
                                     {

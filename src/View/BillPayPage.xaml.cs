@@ -136,8 +136,8 @@ namespace dorsario._1.View
                                     // '&'-separated field holds the message and the second holds
                                     // the status. A reply with fewer fields throws, and the catch
                                     // below shows the error-response popup.
-                                    string[] resources = result.Split('&');
-                                    string message = resources[2];
+                                    string[] responseParts = result.Split('&');
+                                    string message = responseParts[2];
                                     String[] msgText = message.Split('=');
                                     message = msgText[1];
                                     // The inputs are cleared only after a reply has been parsed
@@ -157,7 +157,7 @@ namespace dorsario._1.View
                                     var errors = propertyConfig.errorCodeList;
                                     // The status is read only after the reply popup closes, so the
                                     // user sees the server message before any forced logout.
-                                    var status = resources[1];
+                                    var status = responseParts[1];
                                     String[] statusText = status.Split('=');
                                     status = statusText[1];
 

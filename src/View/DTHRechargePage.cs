@@ -177,8 +177,8 @@ namespace dorsario._1.View
                                     // status in the second pair and the message in the third; a
                                     // shorter reply throws and ends up in the catch below, which
                                     // shows the generic response error.
-                                    string[] final = result.Split('&');
-                                    string message = final[2];
+                                    string[] responseParts = result.Split('&');
+                                    string message = responseParts[2];
                                     string[] msgText = message.Split('=');
                                     message = msgText[1];
 
@@ -187,7 +187,7 @@ namespace dorsario._1.View
 
 
                                     string[] errors = propertyConfig.errorCodeList;
-                                    string status = final[1];
+                                    string status = responseParts[1];
                                     string[] statusText = status.Split('=');
                                     status = statusText[1];
                                     // A status in errorCodeList means the stored session is no

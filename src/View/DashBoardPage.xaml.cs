@@ -389,14 +389,14 @@ namespace dorsario._1.View
                         // terminator.
                         result = result.Substring(0, result.Length - 2);
 
-                        String[] str = result.Split('&');
+                        String[] responseParts = result.Split('&');
                         String message;
                         // The product list is taken from the third '&'-separated field, in the
                         // form KEY=value. A reply with fewer than three fields, or no '=' in that
                         // field, throws and ends in the error alert below.
-                        message = str[2];
-                        String[] strArrValue = message.Split('=');
-                        message = strArrValue[1];
+                        message = responseParts[2];
+                        String[] msgText = message.Split('=');
+                        message = msgText[1];
                         // Products are separated by '|' and their values by '#'. In the DTH reply
                         // each product is code#name. In the VAS reply it is code#name#group#extra.
                         String[] productList = message.Split('|');
@@ -439,9 +439,9 @@ namespace dorsario._1.View
                                     if (subProductDict.ContainsKey(valueList[2]))
                                     {
 
-                                        Dictionary<string, string> productDict1;
-                                       subProductDict.TryGetValue(valueList[2], out productDict1);
-                                        productDict1.Add(valueList[0], valueList[1] + "-" + valueList[3]);
+                                        Dictionary<string, string> groupDict;
+                                       subProductDict.TryGetValue(valueList[2], out groupDict);
+                                        groupDict.Add(valueList[0], valueList[1] + "-" + valueList[3]);
                                     }
                                     else
                                     {

@@ -89,8 +89,8 @@ namespace dorsario._1.View
                 // MHASH is sent with the same value as IMEI.
                 string MHASH = imei;
                 string Token = storeService.Token;
-                string giffterMSISDN = GiftFrom.Text;
-                string giffterName = GiftFromText.Text;
+                string gifterMsisdn = GiftFrom.Text;
+                string gifterName = GiftFromText.Text;
 
                 string langCode = propertyConfig.langCode;
                 // Fields are checked in the order receiver, amount, gifter number, gifter name,
@@ -106,12 +106,12 @@ namespace dorsario._1.View
                     await DisplayAlert(propertyConfig.popupAlert, propertyConfig.popupAmtMsg, propertyConfig.popupOk);
                 }
                 
-                else if (string.IsNullOrEmpty(giffterMSISDN))
+                else if (string.IsNullOrEmpty(gifterMsisdn))
                 {
                     await DisplayAlert(propertyConfig.popupAlert, propertyConfig.popupGifterMobileNumMsg, propertyConfig.popupOk);
                 }
                 
-                else if (string.IsNullOrEmpty(giffterName))
+                else if (string.IsNullOrEmpty(gifterName))
                 {
                     await DisplayAlert(propertyConfig.popupAlert, propertyConfig.popupGifterNameMsg, propertyConfig.popupOk);
                 }
@@ -139,7 +139,7 @@ namespace dorsario._1.View
                             // Every value is escaped through FormValue, so names with spaces, "&"
                             // or "=" cannot split or inject fields in the form body. LANGUAGE1 and
                             // LANGUAGE2 both carry the same langCode.
-                            string postData = "TYPE=GRC&MSISDN=" + FormValue(userMsisdn) + "&IMEI=" + FormValue(imei) + "&MHASH=" + FormValue(MHASH) + "&TOKEN=" + FormValue(Token) + "&PIN=" + FormValue(rechargePin) + "&MSISDN2=" + FormValue(rechargeMsisdn) + "&AMOUNT=" + FormValue(rechargeAmount) + "&GIFTER_NAME="+ FormValue(giffterName) +"&GIFTER_MSISDN="+ FormValue(giffterMSISDN) +"&LANGUAGE1=" + FormValue(langCode) + "&LANGUAGE2=" + FormValue(langCode);
+                            string postData = "TYPE=GRC&MSISDN=" + FormValue(userMsisdn) + "&IMEI=" + FormValue(imei) + "&MHASH=" + FormValue(MHASH) + "&TOKEN=" + FormValue(Token) + "&PIN=" + FormValue(rechargePin) + "&MSISDN2=" + FormValue(rechargeMsisdn) + "&AMOUNT=" + FormValue(rechargeAmount) + "&GIFTER_NAME="+ FormValue(gifterName) +"&GIFTER_MSISDN="+ FormValue(gifterMsisdn) +"&LANGUAGE1=" + FormValue(langCode) + "&LANGUAGE2=" + FormValue(langCode);
                             // A null result means nothing is shown here; any message for that case
                             // is left to hitExtApi, which receives this page.
                             string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
@@ -154,8 +154,8 @@ namespace dorsario._1.View
                                     // catch below, which shows the generic response error instead.
                                     string[] responseParts = result.Split('&');
                                     string message = responseParts[2];
-                                    string[] mess = message.Split('=');
-                                    message = mess[1];
+                                    string[] msgText = message.Split('=');
+                                    message = msgText[1];
                                     // The fields are cleared before the reply is shown and before
                                     // the status is checked, so they are emptied for any reply
                                     // that parses, success or failure.
@@ -166,8 +166,8 @@ namespace dorsario._1.View
                                     await DisplayAlert(propertyConfig.popupResponse, message, propertyConfig.popupOk);
                                     var errors = propertyConfig.errorCodeList;
                                     string status = responseParts[1];
-                                    var status1 = status.Split('=');
-                                    status = status1[1];
+                                    var statusText = status.Split('=');
+                                    status = statusText[1];
                                     // Status codes in errorCodeList end the session. Stored
                                     // credentials and token are wiped and the app restarts at
                                     // MainPage, so the user must sign in again.

@@ -127,12 +127,12 @@ namespace dorsario._1.View
                     // The button stays disabled from here until a reply, a cancel or an error
                     // comes back, which blocks double submission while the request is pending.
                     sender.IsEnabled = false;
-                    bool confirmTransfer = true;
+                    bool answer = true;
                     if (propertyConfig.popupConfirmTxnReq)
                     {
-                        confirmTransfer = await DisplayAlert(propertyConfig.popupConfirmation, propertyConfig.popupConfirmTxnMsg, propertyConfig.popupYes, propertyConfig.popupNo);
+                        answer = await DisplayAlert(propertyConfig.popupConfirmation, propertyConfig.popupConfirmTxnMsg, propertyConfig.popupYes, propertyConfig.popupNo);
                     }
-                    if (confirmTransfer)
+                    if (answer)
                     {
                         if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                         {
@@ -143,16 +143,16 @@ namespace dorsario._1.View
                             // request body; REFNUM is always 1.
                             String url = propertyConfig.url + "&BONUS=" + selectedOffer.Commission + "&OFFERID=" + selectedOffer.OfferID + "&REFNUM=1";
 
-                            String requestGw = "";
-                            // Only "RC" and "VAS" build a body; any other service leaves requestGw
+                            String postData = "";
+                            // Only "RC" and "VAS" build a body; any other service leaves postData
                             // empty and sends it as is.
                             if ("RC".Equals(selectedOffer.Service))
-                                requestGw = "TYPE=RC&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + mhash + "&TOKEN=" + token + "&PIN=" + userPin + "&MSISDN2=" + subsMsisdn + "&AMOUNT=" + selectedOffer.Amount + "&SELECTOR=1&LANGUAGE1="+ langCode + "&LANGUAGE2=" + langCode;
+                                postData = "TYPE=RC&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + mhash + "&TOKEN=" + token + "&PIN=" + userPin + "&MSISDN2=" + subsMsisdn + "&AMOUNT=" + selectedOffer.Amount + "&SELECTOR=1&LANGUAGE1="+ langCode + "&LANGUAGE2=" + langCode;
                             else if ("VAS".Equals(selectedOffer.Service))
-                                requestGw = "TYPE=VAS&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + mhash + "&TOKEN=" + token + "&PIN=" + userPin + "&MSISDN2=" + subsMsisdn + "&AMOUNT=VAS_BLNK_AMT" + "&SELECTOR=" + selectedOffer.SelectorID + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
+                                postData = "TYPE=VAS&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + mhash + "&TOKEN=" + token + "&PIN=" + userPin + "&MSISDN2=" + subsMsisdn + "&AMOUNT=VAS_BLNK_AMT" + "&SELECTOR=" + selectedOffer.SelectorID + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
 
-                            var response = await ViewModel.ExtApiRequestor.hitExtApi(ip, port, url, requestGw, this);
+                            var response = await ViewModel.ExtApiRequestor.hitExtApi(ip, port, url, postData, this);
 
                             IsBusy = false;
                             // When the response is null, the button is enabled again and the
@@ -168,17 +168,17 @@ namespace dorsario._1.View
                                     // and field 2 the message, each as key=value. For example
                                     // "A=x&ERR=1234&MSG=Done" shows "Done" and checks "1234". A
                                     // shorter reply throws and ends in the generic response error.
-                                    string[] reponseArray = response.Split('&');
-                                    string[] messageArray = reponseArray[2].Split('=');
+                                    string[] responseArray = response.Split('&');
+                                    string[] messageArray = responseArray[2].Split('=');
                                     string message = messageArray[1];
                                     string[] errCodes = propertyConfig.errorCodeList;
-                                    string errorCode = reponseArray[1];
+                                    string errorCode = responseArray[1];
                                     // The message is shown before the error code is checked, so
                                     // the user sees the reason even when they are then logged out.
                                     await DisplayAlert(propertyConfig.popupResponse, message, propertyConfig.popupOk);
 
-                                    string[] reponseArrayError = errorCode.Split('=');
-                                    errorCode = reponseArrayError[1];
+                                    string[] errorCodeArray = errorCode.Split('=');
+                                    errorCode = errorCodeArray[1];
                                     // The page is popped before the session check, so on a listed
                                     // error code the user ends up at a fresh login root rather
                                     // than the previous page.

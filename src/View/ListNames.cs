@@ -180,17 +180,17 @@ namespace dorsario._1.View
         {
             try
             {
-                ICredentialsService _credentialsService = DependencyService.Get<ICredentialsService>();
+                ICredentialsService credentialsService = DependencyService.Get<ICredentialsService>();
 
                 IDevice device = DependencyService.Get<IDevice>();
                 // Credentials are read at tap time rather than at construction, so the username
                 // replaces the msisdnNumber passed to the constructor.
-                msisdnNumber = _credentialsService.UserName;
-                string idendifier = device.GetIdentifier();
-                string password = _credentialsService.Password;
+                msisdnNumber = credentialsService.UserName;
+                string identifier = device.GetIdentifier();
+                string password = credentialsService.Password;
                 // The MHASH parameter carries the same value as the device identifier.
-                string MHash = idendifier;
-                string token = _credentialsService.Token;
+                string MHash = identifier;
+                string token = credentialsService.Token;
                 var langCode = propertyConfig.langCode;
                 // An offer without an OfferID cannot be requested, so only an informational alert
                 // is shown.
@@ -235,14 +235,14 @@ namespace dorsario._1.View
                             // The commission is written with a dot as the decimal mark, so a
                             // culture that formats 1.5 as "1,5" still sends BONUS=1.5.
                             var urlReq = propertyConfig.urlIris + "&BONUS=" + offer.Commission.ToString().Replace(",", ".") + "&OFFERID=" + offer.OfferID + "&REFNUM=1";
-                            var polParam = "";
+                            var postData = "";
                             // Only RC and VAS build parameters. Any other service sends an empty
-                            // polParam.
+                            // postData.
                             if ("RC".Equals(offer.Service))
-                                polParam = "TYPE=RC&MSISDN=" + msisdnNumber + "&IMEI=" + idendifier + "&MHASH=" + MHash + "&TOKEN=" + token + "&PIN=" + password + "&MSISDN2=" + subsMsisdn + "&AMOUNT=" + offer.Amount + "&SELECTOR=1&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
+                                postData = "TYPE=RC&MSISDN=" + msisdnNumber + "&IMEI=" + identifier + "&MHASH=" + MHash + "&TOKEN=" + token + "&PIN=" + password + "&MSISDN2=" + subsMsisdn + "&AMOUNT=" + offer.Amount + "&SELECTOR=1&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
                             else if ("VAS".Equals(offer.Service))
-                                polParam = "TYPE=VAS&MSISDN=" + msisdnNumber + "&IMEI=" + idendifier + "&MHASH=" + MHash + "&TOKEN=" + token + "&PIN=" + password + "&MSISDN2=" + subsMsisdn + "&AMOUNT=VAS_BLNK_AMT&SELECTOR=" + offer.SelectorID + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
-                            string response = await ExtApiRequestor.hitExtApi(IP, port, urlReq, polParam, this);
+                                postData = "TYPE=VAS&MSISDN=" + msisdnNumber + "&IMEI=" + identifier + "&MHASH=" + MHash + "&TOKEN=" + token + "&PIN=" + password + "&MSISDN2=" + subsMsisdn + "&AMOUNT=VAS_BLNK_AMT&SELECTOR=" + offer.SelectorID + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
+                            string response = await ExtApiRequestor.hitExtApi(IP, port, urlReq, postData, this);
 
                             // A null response skips every alert; IsBusy is cleared here, or by the
                             // outer catch when the request throws.
@@ -256,16 +256,16 @@ namespace dorsario._1.View
                                     // "A=1&CODE=200&MSG=Done" gives code "200" and message "Done".
                                     // A reply with fewer parts or no "=" throws, and the inner
                                     // catch reports it.
-                                    string[] successSplit = response.Split('&');
-                                    string successMsg = successSplit[2];
-                                    string[] successSplit2 = successMsg.Split('=');
-                                    successMsg = successSplit2[1];
+                                    string[] responseParts = response.Split('&');
+                                    string message = responseParts[2];
+                                    string[] msgText = message.Split('=');
+                                    message = msgText[1];
                                     var arrayErrors = propertyConfig.errorCodeList;
-                                    string errorCode = successSplit[1];
-                                    await DisplayAlert(propertyConfig.popupResponse, successMsg, propertyConfig.popupOk);
+                                    string status = responseParts[1];
+                                    await DisplayAlert(propertyConfig.popupResponse, message, propertyConfig.popupOk);
                                     
-                                    string[] errorSplit = errorCode.Split('=');
-                                    string responseCode = errorSplit[1];
+                                    string[] statusText = status.Split('=');
+                                    string responseCode = statusText[1];
                                     // The page is popped before the code is checked, so the user
                                     // leaves this list even when the session ends next.
                                     await Navigation.PopAsync();
@@ -274,8 +274,8 @@ namespace dorsario._1.View
                                     // app restarts at the login page in a fresh navigation stack.
                                     if (arrayErrors.Contains(responseCode))
                                     {
-                                        _credentialsService.DeleteCredentials();
-                                        _credentialsService.DeleteToken();
+                                        credentialsService.DeleteCredentials();
+                                        credentialsService.DeleteToken();
 
                                         Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new dorsario._1.MainPage());
                                     }

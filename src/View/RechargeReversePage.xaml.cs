@@ -116,14 +116,14 @@ namespace dorsario._1.View
                             var url = propertyConfig.url;
                             // Only the two values the agent typed are URL-escaped. Every other
                             // field is put into the body exactly as it is.
-                            string clientContent = "TYPE=RCREV&MSISDN=" + msisdnNumber + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&TXNID=" + Uri.EscapeDataString(rctxnId) + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
+                            string postData = "TYPE=RCREV&MSISDN=" + msisdnNumber + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN=" + rechargePin + "&MSISDN2=" + Uri.EscapeDataString(rechargeMsisdn) + "&TXNID=" + Uri.EscapeDataString(rctxnId) + "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 
-                            string text = await ExtApiRequestor.hitExtApi(Ip, port, url, clientContent, this);
+                            string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
                             // If hitExtApi throws, the outer catch resets IsBusy and shows the
                             // general error.
                             IsBusy = false;
                             // A null reply shows nothing to the agent here.
-                            if (text != null)
+                            if (result != null)
                             {
                                 try
                                 {
@@ -133,7 +133,7 @@ namespace dorsario._1.View
                                     // "Done". If there are too few fields, the
                                     // IndexOutOfRangeException is caught below and shows the
                                     // response error.
-                                    string[] response = text.Split('&');
+                                    string[] response = result.Split('&');
                                     string msg = response[2];
                                     string[] msgText = msg.Split('=');
                                     string message = msgText[1];
@@ -145,8 +145,8 @@ namespace dorsario._1.View
                                     await DisplayAlert(propertyConfig.popupResponse, message, propertyConfig.popupOk);
 
                                     string[] errors = propertyConfig.errorCodeList;
-                                    string sta = response[1];
-                                    string[] statusText = sta.Split('=');
+                                    string statusField = response[1];
+                                    string[] statusText = statusField.Split('=');
                                     string status = statusText[1];
                                     // A status found in errorCodeList is treated as a session
                                     // error. The stored credentials and token are deleted and the

@@ -23,9 +23,9 @@ namespace dorsario._1.View
 		CommonUtils commonUtils = new CommonUtils();
 		string userMsisdn;
 		string catCode;
-		string selector;
+		string subProductName;
 		string selectorName;
-		string subSelectorName;
+		string selectorAndAmount;
 		Dictionary<string, string> subProductSelector = new Dictionary<string, string>();
 		Dictionary<string, Dictionary<string, string>> productSelector = new Dictionary<string, Dictionary<string, string>>();
 		Dictionary<string, string> origProductSelector = new Dictionary<string, string>();
@@ -141,8 +141,8 @@ namespace dorsario._1.View
 				{
 					// The key is the display text shown in the confirmation; the value holds
 					// "selectorId-amount", which the code later splits on '-'.
-					selector = subProductSelector.Keys.ElementAt(subpicker.SelectedIndex);
-					subSelectorName = subProductSelector.Values.ElementAt(subpicker.SelectedIndex);
+					subProductName = subProductSelector.Keys.ElementAt(subpicker.SelectedIndex);
+					selectorAndAmount = subProductSelector.Values.ElementAt(subpicker.SelectedIndex);
 				}
 			};
 			indicator.BindingContext = this;
@@ -191,15 +191,15 @@ namespace dorsario._1.View
 						var jsonObj = new JObject();
 						jsonObj.Add("RetailerNumber", propertyConfig.IrisNetworkPrefix + userMsisdn);
 						jsonObj.Add("Channel", propertyConfig.IrisChannelName);
-						// subSelectorName must contain a '-'; otherwise index 1 throws and the
+						// selectorAndAmount must contain a '-'; otherwise index 1 throws and the
 						// outer catch shows the general error.
-						jsonObj.Add("Amount", subSelectorName.Split('-')[1]);
+						jsonObj.Add("Amount", selectorAndAmount.Split('-')[1]);
 						jsonObj.Add("RetailerLang", "es");
 						jsonObj.Add("Service", "VAS");
-						jsonObj.Add("SelectorID", subSelectorName.Split('-')[0]);
+						jsonObj.Add("SelectorID", selectorAndAmount.Split('-')[0]);
 						jsonObj.Add("password", propertyConfig.IrisPassword);
 						jsonObj.Add("pin", rechargePin);
-						jsonObj.Add("DisplayMessage", selector);
+						jsonObj.Add("DisplayMessage", subProductName);
 						jsonObj.Add("SubscriberLang", "es");
 						jsonObj.Add("SubscriberNumber", propertyConfig.IrisNetworkPrefix + rechargeMsisdn);
 						jsonObj.Add("username", propertyConfig.IrisUsername);
@@ -214,9 +214,9 @@ namespace dorsario._1.View
 								// Awaited, so the page stays responsive while waiting; a failure is
 								// caught below.
 								using (HttpResponseMessage response = await client.PostAsync(propertyConfig.IrisURL, content))
-								using (HttpContent content2 = response.Content)
+								using (HttpContent responseContent = response.Content)
 								{
-									dataResult = await content2.ReadAsStringAsync();
+									dataResult = await responseContent.ReadAsStringAsync();
 								}
 								var result = JsonConvert.DeserializeObject<IRISItems>(dataResult);
 								if (result.StatusCode == 0)
@@ -237,7 +237,7 @@ namespace dorsario._1.View
 										MobileNum.Text = "";
 										// After this push irisOffersLoad is still true, so the
 										// direct recharge below is skipped.
-										await Navigation.PushAsync(new ListNames(userMsisdn, rechargeMsisdn, origProductSelector, subSelectorName.Split('-')[1], irisOffersSelector, catCode, false) { BackgroundColor = Color.White });
+										await Navigation.PushAsync(new ListNames(userMsisdn, rechargeMsisdn, origProductSelector, selectorAndAmount.Split('-')[1], irisOffersSelector, catCode, false) { BackgroundColor = Color.White });
 									}
 									else
 									{
@@ -272,13 +272,13 @@ namespace dorsario._1.View
 						{
 							var confirmMessage = propertyConfig.popupConfirmTxnMsgVAS;
 							confirmMessage = confirmMessage.Replace("#", rechargeMsisdn);
-							string[] selectorNameSplit = selector.Split('-');
-							// Both branches put in the same selector text, so the number of '-'
+							string[] subProductNameSplit = subProductName.Split('-');
+							// Both branches put in the same sub-product name, so the number of '-'
 							// parts does not change the message.
-							if (selectorNameSplit.Length > 2)
-								confirmMessage = confirmMessage.Replace("&", selector);
+							if (subProductNameSplit.Length > 2)
+								confirmMessage = confirmMessage.Replace("&", subProductName);
 							else
-								confirmMessage = confirmMessage.Replace("&", selector);
+								confirmMessage = confirmMessage.Replace("&", subProductName);
 							answer = await DisplayAlert(propertyConfig.popupConfirmation, confirmMessage, propertyConfig.popupYes, propertyConfig.popupNo);
 
 						}
@@ -296,7 +296,7 @@ namespace dorsario._1.View
 								// The amount is sent as the fixed placeholder VAS_BLNK_AMT; only
 								// the selector id picks the product.
 								string postData = "TYPE=VAS&MSISDN=" + userMsisdn + "&IMEI=" + imei + "&MHASH=" + MHASH + "&TOKEN=" + Token + "&PIN="  + rechargePin + 
-									"&MSISDN2=" + rechargeMsisdn + "&AMOUNT=VAS_BLNK_AMT&SELECTOR=" + subSelectorName.Split('-')[0]
+									"&MSISDN2=" + rechargeMsisdn + "&AMOUNT=VAS_BLNK_AMT&SELECTOR=" + selectorAndAmount.Split('-')[0]
  								+ "&LANGUAGE1=" + langCode + "&LANGUAGE2=" + langCode;
 								string result = await ExtApiRequestor.hitExtApi(Ip, port, url, postData, this);
 								IsBusy = false;

@@ -50,8 +50,8 @@ namespace dorsario._1.ViewModel
                         // fields, or no '=', throws IndexOutOfRangeException, which the catch
                         // below turns into the error alert.
                         result = result.Substring(0, result.Length - 2);
-                        string[] splitter = result.Split('&');
-                        string message = splitter[2];
+                        string[] responseParts = result.Split('&');
+                        string message = responseParts[2];
                         string[] msgText = message.Split('=');
                         // Keeps only the text between the first and second '=', so a value
                         // containing '=' is cut short.
@@ -85,11 +85,11 @@ namespace dorsario._1.ViewModel
                                     productOrigDict.Add(selectors[1], selectors[0]);
                                     if (subProductDict.ContainsKey(selectors[2]))
                                     {
-                                        Dictionary<string, string> productDict1;
-                                        subProductDict.TryGetValue(selectors[2], out productDict1);
+                                        Dictionary<string, string> groupDict;
+                                        subProductDict.TryGetValue(selectors[2], out groupDict);
                                         // Adds to the existing group for this field 2, storing the
                                         // value as "field1-field3", e.g. "50-Pack".
-                                        productDict1.Add(selectors[0], selectors[1] + "-" + selectors[3]);
+                                        groupDict.Add(selectors[0], selectors[1] + "-" + selectors[3]);
                                     }
                                     else
                                     {

@@ -121,8 +121,8 @@ namespace dorsario._1.View.Hamburger
                     // "head:key_value,key_value". For example, "X=H:1_A,2_B#..." gives {1:A, 2:B}.
                     // A missing field throws an IndexOutOfRangeException, which the inner catch
                     // turns into the response-error alert.
-                    string[] req = result.Split('&');
-                    string message = req[2];
+                    string[] responseParts = result.Split('&');
+                    string message = responseParts[2];
                     string[] msgText = message.Split('=');
                     message = msgText[1];
                     string[] prodServGatewayList = message.Split('#');
@@ -192,8 +192,8 @@ namespace dorsario._1.View.Hamburger
             {
                 try
                 {
-                    string[] req = result.Split('&');
-                    string message = req[2];
+                    string[] responseParts = result.Split('&');
+                    string message = responseParts[2];
                     string[] msgText = message.Split('=');
                     message = msgText[1];
                     string[] prodServGatewayList = message.Split('#');

@@ -121,9 +121,9 @@ namespace dorsario._1.View.Hamburger
                                     // with fewer than three fields, or a field without '=', throws
                                     // IndexOutOfRangeException and ends in the response-error
                                     // alert below.
-                                    string[] mySplitResult = result.Split('&');
+                                    string[] responseParts = result.Split('&');
 
-                                    string message = mySplitResult[2];
+                                    string message = responseParts[2];
                                     string[] msgText = message.Split('=');
                                     message = msgText[1];
                                     // The entry is cleared only after a reply has been parsed, so
@@ -135,7 +135,7 @@ namespace dorsario._1.View.Hamburger
                                     // user sees the server's text before being sent back to the
                                     // login page.
                                     var errors = propertyConfig.errorCodeList;
-                                    var status = mySplitResult[1];
+                                    var status = responseParts[1];
                                     var statusText = status.Split('=');
                                     status = statusText[1];
                                     // A status found in the error-code list ends the session: the

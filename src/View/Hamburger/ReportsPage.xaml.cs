@@ -157,10 +157,10 @@ namespace dorsario._1.View.Hamburger
                                 // field 1 holds the status code, field 2 the message text. A reply
                                 // with fewer fields throws here and shows the error-response popup
                                 // instead.
-                                string[] splitBuffer = result.Split('&');
-                                var message = splitBuffer[2];
-                                string[] spiltBuffer1 = message.Split('=');
-                                message = spiltBuffer1[1];
+                                string[] responseParts = result.Split('&');
+                                var message = responseParts[2];
+                                string[] msgText = message.Split('=');
+                                message = msgText[1];
                                 if (locale.Equals("ar"))
                                 {
                                     // Only the Arabic locale URL-decodes the message; other
@@ -173,7 +173,7 @@ namespace dorsario._1.View.Hamburger
                                 }
                                 else
                                 {
-                                    string finalMasg = "";
+                                    string finalMsg = "";
                                     if (!locale.Equals("ar"))
                                     {
                                         // Last-five reply: entries are split on ", " and each one
@@ -182,8 +182,8 @@ namespace dorsario._1.View.Hamburger
                                         string[] msgSplit = Regex.Split(message, ", ");
                                         for (int i = 0; i < msgSplit.Length; i++)
                                         {
-                                            finalMasg += msgSplit[i];
-                                            finalMasg += System.Environment.NewLine;
+                                            finalMsg += msgSplit[i];
+                                            finalMsg += System.Environment.NewLine;
                                         }
                                     }
                                     else
@@ -196,16 +196,16 @@ namespace dorsario._1.View.Hamburger
                                         string[] msgSplit = Regex.Split(message, ".,");
                                         for (int i = 0; i < msgSplit.Length; i++)
                                         {
-                                            finalMasg += msgSplit[i];
-                                            finalMasg += System.Environment.NewLine;
+                                            finalMsg += msgSplit[i];
+                                            finalMsg += System.Environment.NewLine;
                                         }
                                     }
-                                    await DisplayAlert(propertyConfig.popupResponse, finalMasg, propertyConfig.popupOk);
+                                    await DisplayAlert(propertyConfig.popupResponse, finalMsg, propertyConfig.popupOk);
                                 }
                                 var errors = propertyConfig.errorCodeList;
                                 // Status is checked only after the message popup has closed, so
                                 // the agent sees the server's text before any logout.
-                                var status = splitBuffer[1];
+                                var status = responseParts[1];
                                 var statusText = status.Split('=');
                                 status = statusText[1];
                                 // A status listed in errorCodeList clears the stored PIN and token

@@ -164,23 +164,23 @@ namespace dorsario._1.View.Hamburger
                                     // field 2 the message, each taken from after its first '='.
                                     // For example, "X=a&STATUS=200&MESSAGE=Done" gives status
                                     // "200" and message "Done".
-                                    string[] spl = result.Split('&');
+                                    string[] responseParts = result.Split('&');
 
                                     // A reply with fewer than three '&'-separated fields, or a
                                     // field with no '=', throws here. The catch below then shows
                                     // the generic response-error popup.
-                                    string message = spl[2];
-                                    string[] som = message.Split('=');
-                                    message = som[1];
+                                    string message = responseParts[2];
+                                    string[] msgText = message.Split('=');
+                                    message = msgText[1];
 
                                     MobileNum.Text = "";
                                     Amt.Text = "";
                                     await this.DisplayAlert(propertyConfig.popupResponse, message, propertyConfig.popupOk);
 
                                     string[] errors =  propertyConfig.errorCodeList;
-                                    string status = spl[1];
-                                    string[] somStatus = status.Split('=');
-                                    status = somStatus[1];
+                                    string status = responseParts[1];
+                                    string[] statusText = status.Split('=');
+                                    status = statusText[1];
                                     // A status found in errorCodeList is treated as a session
                                     // error. The stored credentials and token are deleted, and
                                     // MainPage is replaced, so the user cannot navigate back into

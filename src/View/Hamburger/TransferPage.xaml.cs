@@ -20,11 +20,11 @@ namespace dorsario._1.View.Hamburger
 
             this.BindingContext = propertyConfig;
 
-            var culuture = LocaleFiles.AppResources.Culture.Name;
+            var culture = LocaleFiles.AppResources.Culture.Name;
             // Only the "ar" culture replaces the back button with toolbar items. With
             // isLocatedSidemenu set they open the right-side slide menu; otherwise an arrow goes
             // to the dashboard. Other cultures keep the default back button.
-            if (culuture.Equals("ar"))
+            if (culture.Equals("ar"))
             {
                 NavigationPage.SetHasBackButton(this, false);
                 if (isLocatedSidemenu)
